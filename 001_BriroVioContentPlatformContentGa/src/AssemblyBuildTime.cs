@@ -1,0 +1,13 @@
+using System;
+
+namespace BriroVio.ContentPlatform.ContentGatewayApi
+{
+    internal class AssemblyBuildTime
+    {
+        internal static DateTime GetBuildTime()
+        {
+            // DateTime.Parse uses the current culture when reading this text.
+            return DateTime.Parse( "Dec 07 2010 11:19:49" );
+        }
+    }
+}

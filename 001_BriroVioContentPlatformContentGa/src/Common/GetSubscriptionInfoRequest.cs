@@ -1,0 +1,15 @@
+using BriroVio.Middleware.BrivaTec;
+
+namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
+{
+    /// <summary>
+    /// The whole body is the permission level byte.
+    /// </summary>
+    public class GetSubscriptionInfoRequest
+    {
+        public static void Serialize(MessageBuilder messageBuilder, byte permissionLevel)
+        {
+            messageBuilder.AppendByte(permissionLevel);
+        }
+    }
+}

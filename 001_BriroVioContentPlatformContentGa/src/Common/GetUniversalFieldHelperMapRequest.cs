@@ -1,0 +1,14 @@
+using BriroVio.Middleware.BrivaTec;
+
+namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
+{
+    /// <summary>
+    /// This request has no body, so nothing is appended.
+    /// </summary>
+    public class GetUniversalFieldHelperMapRequest
+    {
+        public static void Serialize(MessageBuilder messageBuilder)
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using BriroVio.Middleware.BrivaTec;
+
+namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
+{
+    public class HeartbeatMessage
+    {
+        public FieldTypes.DateTime DateTime = new FieldTypes.DateTime();
+
+        public void Deserialize(MessageValidator messageValidator)
+        {
+            // Clearing first keeps a reused message from carrying an older timestamp into a failed
+            // or partial read.
+            DateTime.Clear();
+            DateTime.DeserializeLengthAndBody(messageValidator);
+        }
+    }
+}
