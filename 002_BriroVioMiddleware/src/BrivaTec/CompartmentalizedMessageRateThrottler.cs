@@ -323,7 +323,7 @@ namespace BriroVio.Middleware.BrivaTec
 					periodInfo.currentNumberOfMessages;
 			}
 			this.SetPeriod(GetNextPeriod(this.currentPeriod), this.nextPeriodStartTimeStamp,
-				System.Math.Min(periodExtension, periodInfo.idealNumberOfMessages / 2));
+				global::System.Math.Min(periodExtension, periodInfo.idealNumberOfMessages / 2));
 		}
 
 		private int GetNextPeriod(int period)

@@ -5,7 +5,7 @@ namespace BriroVio.Middleware.BrivaTec
 	/// bits is considered a nibble and each two nibbles form a byte, the first nibble
 	/// being stored in the high half of the byte.  Each value is stored using only as
 	/// many nibbles as it needs.</summary>
-	[System.CLSCompliant (false)]
+	[global::System.CLSCompliant (false)]
 	public class CompressedNibbleBufferBuilder
 	{
 		private byte[] message;

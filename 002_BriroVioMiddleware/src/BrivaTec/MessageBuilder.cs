@@ -301,7 +301,7 @@ namespace BriroVio.Middleware.BrivaTec
 			{
 				// grow by at least half of the current size, or to the length actually
 				// required if that is larger, rounded up to the next multiple of four
-				return ((System.Math.Max(this.size + this.size / 2, this.length + size) - 1) / 4 + 1) * 4;
+				return ((global::System.Math.Max(this.size + this.size / 2, this.length + size) - 1) / 4 + 1) * 4;
 			}
 			return this.userMessageSize;
 		}

@@ -1,6 +1,6 @@
 namespace BriroVio.Middleware.Database
 {
-	using System;
+	using global::System;
 
 	// must line up with database.h DatabaseFieldType
 	public class FieldTypeList

@@ -9,7 +9,7 @@ namespace BriroVio.Middleware.Database
 	//
 	public class IndexSpecification
 	{
-		public const int UndefinedIndexNumber = System.UInt16.MaxValue;
+		public const int UndefinedIndexNumber = global::System.UInt16.MaxValue;
 
 		public const int PropertyNone      = 1;  // Default index
 		public const int PropertyUnique    = 2; // Only one duplicate key is allowed

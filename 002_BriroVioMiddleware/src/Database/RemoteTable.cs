@@ -1,9 +1,9 @@
 namespace BriroVio.Middleware.Database
 {
-	using System;
-	using System.IO;
-	using System.Collections;
-	using System.Collections.Generic;
+	using global::System;
+	using global::System.IO;
+	using global::System.Collections;
+	using global::System.Collections.Generic;
 
 	using BriroVio.Middleware.BrivaTec;
 

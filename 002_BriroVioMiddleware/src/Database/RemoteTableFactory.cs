@@ -1,6 +1,6 @@
 namespace BriroVio.Middleware.Database
 {
-	using System.IO;
+	using global::System.IO;
 
    using BriroVio.Middleware.BrivaTec;
 

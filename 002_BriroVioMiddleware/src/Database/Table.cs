@@ -1,7 +1,7 @@
 namespace BriroVio.Middleware.Database
 {
-	using System.Collections;
-	using System.Collections.Generic;
+	using global::System.Collections;
+	using global::System.Collections.Generic;
 
 	using BriroVio.Middleware.BrivaTec;
 

@@ -1,7 +1,7 @@
 namespace BriroVio.Middleware.Database
 {
-	using System;
-	using System.Collections.Generic;
+	using global::System;
+	using global::System.Collections.Generic;
 
 	using BriroVio.Middleware.BrivaTec;
 	using BriroVio.Middleware.Misc;

@@ -48,7 +48,7 @@ namespace BriroVio.Middleware.Database
 						string.Format( "variable length field <{0}> in unmanaged table", fieldSpecificationList[i].name ) );
 				}
 
-				DataLength = System.Math.Max( DataLength,
+				DataLength = global::System.Math.Max( DataLength,
 					(int)( fieldList[i].Offset + fieldList[i].MaxLength ) );
 			}
 
@@ -101,7 +101,7 @@ namespace BriroVio.Middleware.Database
 						string.Format( "variable length field <{0}> in unmanaged table", fieldSpecificationList[i].name ) );
 				}
 
-				maxOffsetPlusLength = System.Math.Max( maxOffsetPlusLength,
+				maxOffsetPlusLength = global::System.Math.Max( maxOffsetPlusLength,
 					fieldList[i].Offset + fieldList[i].MaxLength );
 			}
 

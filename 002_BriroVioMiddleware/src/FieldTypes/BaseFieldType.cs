@@ -109,51 +109,53 @@ namespace BriroVio.Middleware.FieldTypes
             // Dispatches to the type's static validator, which advances the validator past the
             // field and reports where the body starts and how long it is, without building a field
             // object.
+            serializedBodyOffset = 0;
+            serializedBodyLength = 0;
             switch (fieldType)
             {
                 case FieldTypeEnum.FieldTypeDate:
                     Date.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeTime:
                     Time.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeDateTime:
                     DateTime.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeSInt:
                     SInt.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeUInt:
                     UInt.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeRational:
                     Rational.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeTRational:
                     TRational.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeTextString:
                     TextString.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeTextArray:
                     TextArray.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeBinaryString:
@@ -168,12 +170,12 @@ namespace BriroVio.Middleware.FieldTypes
 
                 case FieldTypeEnum.FieldTypeBlob:
                     Blob.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 case FieldTypeEnum.FieldTypeCrcBlob:
                     CrcBlob.ValidateSerializedLengthAndBody(messageValidator,
-                        out serializedBodyOffset, out serializedBodyLength);
+                        ref serializedBodyOffset, ref serializedBodyLength);
                     break;
 
                 // Any type flag not listed here, including one added to the enum later without a

@@ -2,8 +2,8 @@ using BriroVio.Middleware.Misc;
 using BriroVio.Middleware.BrivaTec;
 using BriroVio.Middleware.Compressors;
 using System;
-using System.Text;
-using Math = System.Math;
+using global::System.Text;
+using Math = global::System.Math;
 
 namespace BriroVio.Middleware.FieldTypes
 {
@@ -66,7 +66,7 @@ namespace BriroVio.Middleware.FieldTypes
 
 		public bool Equals(Blob other)
 		{
-			if (System.Object.ReferenceEquals(other, null))
+			if (global::System.Object.ReferenceEquals(other, null))
 			{
 				return false;
 			}
@@ -76,12 +76,12 @@ namespace BriroVio.Middleware.FieldTypes
 
 		public static bool operator ==(Blob lhs, Blob rhs)
 		{
-			if (System.Object.ReferenceEquals(lhs, null) && System.Object.ReferenceEquals(rhs, null))
+			if (global::System.Object.ReferenceEquals(lhs, null) && global::System.Object.ReferenceEquals(rhs, null))
 			{
 				return true;
 			}
 
-			if (System.Object.ReferenceEquals(lhs, null))
+			if (global::System.Object.ReferenceEquals(lhs, null))
 			{
 				return false;
 			}

@@ -1,5 +1,5 @@
 using System;
-using System.Text;
+using global::System.Text;
 
 using BriroVio.Middleware.BrivaTec;
 
@@ -129,7 +129,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// Throws a MiddlewareException if systemDateTime's year is not between 0 and 32767 or if systemDateTime's month is not between 1 and 31.
         /// </summary>
         /// <param name="systemDateTime">Microsoft .NET DateTime object.</param>
-        public Date(System.DateTime systemDateTime)
+        public Date(global::System.DateTime systemDateTime)
             : this()
         {
             Set(systemDateTime);
@@ -153,7 +153,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// Throws a MiddlewareException if systemDateTime's year is not between 0 and 32767 or if systemDateTime's month is not between 1 and 31.
         /// </summary>
         /// <param name="systemDateTime">Microsoft .NET DateTime object.</param>
-        private void Set(System.DateTime systemDateTime)
+        private void Set(global::System.DateTime systemDateTime)
         {
             // Only the calendar part of the DateTime is kept; the time of day is dropped.
             Set(systemDateTime.Year, systemDateTime.Month, systemDateTime.Day);
@@ -755,7 +755,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// Returns the DateTime object for this object, milliseconds will be zero.
         /// </summary>
         /// <returns>A DateTime whose time is midnight on this Date.</returns>
-        public System.DateTime GetSystemDateTime()
+        public global::System.DateTime GetSystemDateTime()
         {
             if (!Initialized)
             {
@@ -764,7 +764,7 @@ namespace BriroVio.Middleware.FieldTypes
 
             // System.DateTime accepts only years 1..9999, so a valid Date with year 0 or above
             // 9999 throws here.
-            System.DateTime localDate = new System.DateTime(Year, Month, Day);
+            global::System.DateTime localDate = new global::System.DateTime(Year, Month, Day);
             return localDate;
         }
 
@@ -774,7 +774,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>A date for today.</returns>
         public static Date CreateLocalDate()
         {
-            System.DateTime dateTime = System.DateTime.Now;
+            global::System.DateTime dateTime = global::System.DateTime.Now;
             // The result of AddMilliseconds is discarded, so dateTime keeps its milliseconds;
             // these do not matter here because only the date part is used.
             dateTime.AddMilliseconds(-dateTime.Millisecond);

@@ -1,5 +1,5 @@
 using System;
-using System.Text;
+using global::System.Text;
 
 using BriroVio.Middleware.BrivaTec;
 
@@ -141,7 +141,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// or if systemDateTime's time is invalid.
         /// </summary>
         /// <param name="systemDateTime">Microsoft .NET DateTime object.</param>
-        public DateTime(System.DateTime systemDateTime)
+        public DateTime(global::System.DateTime systemDateTime)
             : this()
         {
             // Date and Time validate their own ranges and throw before isInitialized is set.
@@ -356,7 +356,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>A DateTime object for now.</returns>
         public static DateTime CreateUtcDateTime()
         {
-            return new DateTime(System.DateTime.UtcNow);
+            return new DateTime(global::System.DateTime.UtcNow);
         }
 
         #region deserialize
@@ -766,7 +766,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>DateTime for now.</returns>
         public static DateTime CreateLocalDateTime()
         {
-            System.DateTime systemDateTime = System.DateTime.Now;
+            global::System.DateTime systemDateTime = global::System.DateTime.Now;
             return new DateTime(systemDateTime);
         }
 
@@ -774,7 +774,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// Get the .NET 2.0 DateTime
         /// </summary>
         /// <returns>.NET 2.0 DateTime</returns>
-        public System.DateTime GetSystemDateTime()
+        public global::System.DateTime GetSystemDateTime()
         {
             if (!Initialized)
             {
@@ -782,7 +782,7 @@ namespace BriroVio.Middleware.FieldTypes
             }
 
             // The conversion throws for years outside 1..9999, which a Date can otherwise hold.
-            System.DateTime dt = new System.DateTime(Year, Month, Day,
+            global::System.DateTime dt = new global::System.DateTime(Year, Month, Day,
                 (int)Hour, (int)Minute, (int)Second, (int)Millisecond);
             return dt;
         }
@@ -984,7 +984,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// </summary>
         /// <param name="d">Microsoft .NET DateTime structure.</param>
         /// <exception cref="MiddlewareException">Throws a MiddlewareException if the value is invalid.</exception>
-        public void Set(System.DateTime d)
+        public void Set(global::System.DateTime d)
         {
             // The date is set before the time; if the time then throws, the date has already
             // changed.

@@ -1,4 +1,3 @@
-using BriroVio.Middleware.Middleware.Misc;
 using BriroVio.Middleware.Misc;
 
 namespace BriroVio.Middleware.FieldTypes

@@ -1100,7 +1100,7 @@ namespace BriroVio.Middleware.FieldTypes
         {
             // TickUndefined is refused here, although Set(int) and Set(Rational) store it
             // directly.
-            return (tick != Tick.TickUndefined && tick < Tick.TickMax);
+            return (tick != Tick.TickUndefined && tick < Tick.NumberOfTicks);
         }
 
         /// <summary>
@@ -1110,7 +1110,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>True if valid, false otherwise.</returns>
         private bool IsValidTrend(Trend trend)
         {
-            return (trend < Trend.TrendMax);
+            return (trend < Trend.NumberOfTrends);
         }
 
         /// <summary>
@@ -1183,7 +1183,7 @@ namespace BriroVio.Middleware.FieldTypes
         private static readonly string[] tickDescriptionValues = GenerateTickDescriptionValues();
         private static string[] GenerateTickDescriptionValues()
         {
-            Tick[] ticks = BriroVio.Middleware.Middleware.Misc.EnumHelper.GetValues<Tick>();
+            Tick[] ticks = BriroVio.Middleware.Misc.EnumHelper.GetValues<Tick>();
             string[] result = new string[ticks.Length];
 
             foreach (Tick tick in ticks)
@@ -1200,7 +1200,7 @@ namespace BriroVio.Middleware.FieldTypes
         private static readonly string[] trendDescriptionValues = GenerateTrendDescriptionValues();
         private static string[] GenerateTrendDescriptionValues()
         {
-            Trend[] trends = BriroVio.Middleware.Middleware.Misc.EnumHelper.GetValues<Trend>();
+            Trend[] trends = BriroVio.Middleware.Misc.EnumHelper.GetValues<Trend>();
             string[] result = new string[trends.Length];
 
             foreach (Trend trend in trends)

@@ -1,7 +1,6 @@
 using System;
 using BriroVio.Middleware.BrivaTec;
 using BriroVio.Middleware.Misc;
-using BriroVio.Middleware.Middleware.Misc;
 
 namespace BriroVio.Middleware.FieldTypes
 {
@@ -210,7 +209,7 @@ namespace BriroVio.Middleware.FieldTypes
                 return "[CabinetValue]";
             }
             if (sbHelper == null) {
-                sbHelper = new System.Text.StringBuilder();
+                sbHelper = new global::System.Text.StringBuilder();
             }
             sbHelper.Length = 0;
             if ((int)denominator == 0) {

@@ -306,7 +306,7 @@ namespace BriroVio.Middleware.FieldTypes
         {
             // Decodes the used bytes as UTF-8. Invalid sequences become replacement characters
             // rather than throwing.
-            return !Initialized ? "[NotInitialized]" : System.Text.Encoding.UTF8.GetString(data, 0, this.size);
+            return !Initialized ? "[NotInitialized]" : global::System.Text.Encoding.UTF8.GetString(data, 0, this.size);
         }
 
         /// <summary>

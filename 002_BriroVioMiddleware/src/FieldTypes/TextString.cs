@@ -83,7 +83,7 @@ namespace BriroVio.Middleware.FieldTypes
         {
             // The UTF-8 byte count, not the character count, must fall in 1 to 255 for the text to
             // be serialized. An empty string throws in Set, and a null name throws in GetBytes.
-            byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(name);
+            byte[] nameBytes = global::System.Text.Encoding.UTF8.GetBytes(name);
             Set(nameBytes, 0, nameBytes.Length);
         }
 
@@ -232,7 +232,7 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>Text string of the text array is initialized, "[NotInitialized]" otherwise.</returns>
         public override String ToString()
         {
-            return !Initialized ? "[NotInitialized]" : System.Text.Encoding.UTF8.GetString(data, 0, this.size);
+            return !Initialized ? "[NotInitialized]" : global::System.Text.Encoding.UTF8.GetString(data, 0, this.size);
         }
 
         /// <summary>

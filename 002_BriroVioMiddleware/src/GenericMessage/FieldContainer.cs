@@ -32,7 +32,7 @@ namespace BriroVio.Middleware.GenericMessage
 		/// <value>
 		/// The field.
 		/// </value>
-		public Field<T> Field { get { return field; } set { field = value; } }
+		public Field<T> Field { get { return this.field; } set { this.field = value; } }
 
 		/// <summary>
 		/// START TO IGNORE THIS PART OF DOCUMENTATION

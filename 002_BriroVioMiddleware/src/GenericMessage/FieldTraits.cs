@@ -6,6 +6,7 @@ namespace BriroVio.Middleware.GenericMessage
     public enum FieldTraits
     {
         MandatoryTraits, 
-        OptionalTraits
+        OptionalTraits,
+        NoTraits = MandatoryTraits
     }
 }

@@ -76,8 +76,8 @@ namespace BriroVio.Middleware.GenericMessage
             FieldTypes.BaseFieldType.ValidateSerializedLengthAndBody(
                 (FieldTypes.FieldTypeEnum) fieldType, 
                 messageValidator, 
-                ref bodyOffset,
-                ref bodyLength);
+                out bodyOffset,
+                out bodyLength);
         }
     }
 

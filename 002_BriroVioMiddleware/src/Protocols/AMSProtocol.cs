@@ -78,7 +78,7 @@ namespace BriroVio.Middleware.Protocols
         private byte rxCompressedStart;
         private byte rxCompressedLinkLevelType;
 
-        private ICompressor[] compressors = new ICompressor[(int)CompressionType.NumTypes];
+        private ICompressor[] compressors = new ICompressor[(int)CompressionType.NumCompressionTypes];
 
         private CachedHeaderFields rxHeaderFields = new CachedHeaderFields();
         private CachedHeaderFields txHeaderFields = new CachedHeaderFields();
@@ -1150,7 +1150,7 @@ namespace BriroVio.Middleware.Protocols
                                     if ((bodyLength--) == 0)
                                         return StatusCode.StatusCodeFailure;
                                     CompressionType ict = (CompressionType)body[bodyOffset++];
-                                    if ((int)ict >= (int)CompressionType.NumTypes)
+                                    if ((int)ict >= (int)CompressionType.NumCompressionTypes)
                                         break;
                                     txIdealFormat = idealFormat;
                                     txIdealCompressionType = ict;
@@ -1190,7 +1190,7 @@ namespace BriroVio.Middleware.Protocols
                         ushort header = MessageHandler.ReadNetworkToHostOrderUShort(rxCompressedBuffer, rxCompressedData);
 
                         rxCompressionType = (CompressionType)CompressionLayerStartBitmap.CompressionType.GetShifted(header);
-                        if ((int)rxCompressionType >= (int)CompressionType.NumTypes)
+                        if ((int)rxCompressionType >= (int)CompressionType.NumCompressionTypes)
                         {
                             return StatusCode.StatusCodeFailure;
                         }

@@ -1,6 +1,6 @@
 namespace BriroVio.Middleware.Service
 {
-	using System;
+	using global::System;
    using BriroVio.Middleware.BrivaTec;
 
 	public class OpenServiceResponse : ISerializable

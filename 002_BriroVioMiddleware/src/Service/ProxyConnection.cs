@@ -19,7 +19,7 @@ namespace BriroVio.Middleware.Service
 		/// <summary>
 		/// Null unless proxy settings are obtained through auto-configuration.
 		/// </summary>
-		public ProxyAutoConfigure ProxyAutoConfigure = null;
+		public ProxyAutoConfigure ProxyAutoConfigure = ProxyAutoConfigure.ProxyAutoConfigureNone;
 	}
 
 	public class ProxyConnectionProperties

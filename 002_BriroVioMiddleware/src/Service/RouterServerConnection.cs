@@ -1,6 +1,6 @@
 namespace BriroVio.Middleware.Service
 {
-    using System;
+    using global::System;
     using global::System.Collections;
     using Common = global::System.Collections.Generic;
     using BriroVio.Middleware.System;

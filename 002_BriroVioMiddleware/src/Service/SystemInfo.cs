@@ -554,9 +554,9 @@ namespace BriroVio.Middleware.Service
             MiddlewareVersion = "n/a";
             MiddlewareDate = "n/a";
             BoostVersion = "n/a";
-            OsName = System.Environment.OSVersion.ToString();
+            OsName = global::System.Environment.OSVersion.ToString();
             PlatformType = PlatformType.PlatformTypeWindows;
-            ComputerName = System.Environment.MachineName;
+            ComputerName = global::System.Environment.MachineName;
 
             // "n/a" is added only when the list is empty, so calling Populate again never adds
             // duplicates, and a list filled elsewhere is kept.

@@ -140,7 +140,7 @@ namespace BriroVio.Middleware.SystemMonitor
                 endPointPing.HeapMessage.RequestId = endPointPingRequestId;
                 endPointPing.HeapMessage.MessageType = (int)EndPointDefinedMessages.EndPointData;
             }
-            endPointPing.HeapMessage.RequestId.Attributes = (ushort)RequestAttributes.ServiceRequestData;
+            endPointPing.HeapMessage.RequestId.Attributes = (byte)RequestAttributes.ServiceRequestData;
             endPointPing.StartTimeStamp = global::System.Diagnostics.Stopwatch.GetTimestamp();
             endPointPing.IsOutstanding = true;
             endPointToMonitor.PostMessage(endPointPing.HeapMessage);

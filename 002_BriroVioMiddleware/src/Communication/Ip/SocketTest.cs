@@ -68,7 +68,7 @@ namespace BriroVio.Middleware.Communication.Ip
 			try
 			{
 				AsynchSocketClient asynchSocketClient = new AsynchSocketClient();
-                asynchSocketClient.InitiateConnection("172.16.16.80", 8090, new CommunicationComponentCallback(asynchSocketClient), new Dictionary<string, string>(), 0);
+                asynchSocketClient.InitiateConnection(args[0], int.Parse(args[1]), new CommunicationComponentCallback(asynchSocketClient), new Dictionary<string, string>(), 0);
 				asynchSocketClient.Run();
 
 				object theLock = new Object();

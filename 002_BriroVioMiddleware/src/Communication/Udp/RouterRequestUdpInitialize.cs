@@ -10,6 +10,7 @@ namespace BriroVio.Middleware.Communication.Udp
 	/// </summary>
 	public class RouterRequestUdpInitialize
 	{
+		public const int MessageType = MiddlewareMessageTypes.RouterRequestUserUdpInit;
 
 		/// <summary>
 		/// Serializes the message into the messageBuilder.
@@ -51,4 +52,12 @@ namespace BriroVio.Middleware.Communication.Udp
 		public string multicastGroup;
 		public int groupPort;
 	} // end: class RouterRequestUdpInitialize
+
+	/// <summary>
+	/// Router.Request.Udp.StartRead: starts reading from the socket opened by the initialize request.
+	/// </summary>
+	public class RouterRequestUdpStart
+	{
+		public const int MessageType = MiddlewareMessageTypes.RouterMessageUserUdpRead;
+	}
 }

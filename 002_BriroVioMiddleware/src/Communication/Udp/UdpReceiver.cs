@@ -650,7 +650,7 @@ namespace BriroVio.Middleware.Communication.Udp
 			headerFields.isRetransmission = (0 != SbdProtocolDefinitions.SbdV1.Start.retransmission.GetUnshifted(headerByte));
 			if (headerFields.isMpuPaddedFormat)
 			{
-				messageValidator.ValidateBytes(SbdProtocolDefinitions.SbdV1.MpuPaddedFormatHeaderSize - SbdProtocolDefinitions.SbdV1.UnpaddedHeaderSize);
+				messageValidator.ValidateBytes(SbdProtocolDefinitions.SbdV1.MpuPaddingLength);
 			}
 		}
 
@@ -665,7 +665,7 @@ namespace BriroVio.Middleware.Communication.Udp
 			headerFields.isMpuPaddedFormat = (0 != SbdProtocolDefinitions.SbdV0.Start.mpuPaddedFormat.GetUnshifted(headerByte));
 			if (headerFields.isMpuPaddedFormat)
 			{
-				messageValidator.ValidateBytes(SbdProtocolDefinitions.SbdV0.MpuPaddedFormatHeaderSize - SbdProtocolDefinitions.SbdV0.UnpaddedHeaderSize);
+				messageValidator.ValidateBytes(SbdProtocolDefinitions.SbdV0.MpuPaddingLength);
 			}
 			headerFields.isRetransmission = false;
 		}
