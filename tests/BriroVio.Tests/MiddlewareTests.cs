@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -12,6 +14,7 @@ using BriroVio.Middleware.Compressors;
 using BriroVio.Middleware.FieldTypes;
 using BriroVio.Middleware.GenericMessage;
 using BriroVio.Middleware.Misc;
+using BriroVio.Middleware.Protocols;
 using BriroVio.Middleware.System;
 using Xunit;
 using DateTime = BriroVio.Middleware.FieldTypes.DateTime;
@@ -45,10 +48,9 @@ namespace BriroVio.Tests
         [Theory]
         [InlineData(CompressionType.CompressionTypeNull)]
         [InlineData(CompressionType.CompressionTypeRdc)]
-        [InlineData(CompressionType.CompressionTypeZlib)]
         public void CompressorsRoundTrip(CompressionType type)
         {
-            byte[] source = Encoding.ASCII.GetBytes(string.Concat(System.Linq.Enumerable.Repeat("price 100.25 volume 300 ", 40)));
+            byte[] source = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("price 100.25 volume 300 ", 40)));
             ICompressor compressor = CompressorFactory.Instance.Create(type);
             byte[] compressed = new byte[source.Length * 2];
             int compressedLength = 0;
@@ -61,6 +63,58 @@ namespace BriroVio.Tests
             int resultLength = 0;
             Assert.Equal(StatusCode.StatusCodeSuccess, compressor.Decompress(result, 0, result.Length, compressed, 0, compressedLength, ref resultLength));
             Assert.Equal(source, result[..resultLength]);
+        }
+
+        private class ProtocolCallback : IProtocolCallback
+        {
+            public int NoDelay { set { } }
+        }
+
+        [Fact]
+        public void BmsLinkCompressedWithZlib()
+        {
+            BMSProtocol sender = new BMSProtocol(new ProtocolCallback());
+            sender.Initialize(new ProtocolParams { OutgoingCompression = "Zlib", IncomingCompression = "" });
+            BMSProtocol receiver = new BMSProtocol(new ProtocolCallback());
+            receiver.Initialize(new ProtocolParams { OutgoingCompression = "", IncomingCompression = "Zlib" });
+            byte[] body = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("SYM1 last 100.25 bid 100.00 ", 30)));
+            HeapMessage message = new HeapMessage(body, body.Length, new RequestId(7), 8448, false);
+            List<byte[]> buffers = new List<byte[]>();
+            sender.ConstructTxBuffers(message, buffers);
+
+            byte[] frame = buffers.Single(b => b[0] >> 6 == 3);
+            Assert.Equal((int)CompressionType.CompressionTypeZlib, (frame[0] >> 4) & 3);
+            MemoryStream layer = new MemoryStream();
+            new ZLibStream(new MemoryStream(frame, 2, frame.Length - 2), CompressionMode.Decompress).CopyTo(layer);
+            Assert.EndsWith(Encoding.ASCII.GetString(body), Encoding.ASCII.GetString(layer.ToArray()));
+            Assert.True(frame.Length < layer.Length);
+
+            foreach (byte[] buffer in buffers)
+            {
+                receiver.OnRxBuffer(buffer, buffer.Length);
+            }
+            List<HeapMessage> received = new List<HeapMessage>();
+            receiver.GetProcessedMessages(received);
+            Assert.Equal(8448, received.Single().MessageType);
+            Assert.Equal(body, received[0].Message[..received[0].Length]);
+        }
+
+        [Fact]
+        public void ZlibCompressorErrors()
+        {
+            ICompressor zlib = CompressorFactory.Instance.Create(CompressionType.CompressionTypeZlib);
+            byte[] source = Encoding.ASCII.GetBytes(string.Concat(Enumerable.Repeat("abc", 100)));
+            byte[] compressed = new byte[400];
+            int compressedLength = 0;
+            zlib.Compress(compressed, 0, compressed.Length, source, 0, source.Length, ref compressedLength);
+            byte[] result = new byte[400];
+            int resultLength = 0;
+            Assert.Equal(StatusCode.StatusCodeBufferOverflow, zlib.Decompress(result, 0, 100, compressed, 0, compressedLength, ref resultLength));
+            Assert.Equal(StatusCode.StatusCodeInvalidFormat, zlib.Decompress(result, 0, result.Length, compressed, 0, compressedLength - 3, ref resultLength));
+            compressed[3] ^= 0xff;
+            compressed[4] ^= 0xff;
+            Assert.Equal(StatusCode.StatusCodeInvalidFormat, zlib.Decompress(result, 0, result.Length, compressed, 0, compressedLength, ref resultLength));
+            Assert.Equal(StatusCode.StatusCodeBufferOverflow, zlib.Compress(compressed, 0, 4, source, 0, source.Length, ref compressedLength));
         }
 
         [Fact]
