@@ -683,7 +683,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 
 			// Registers the logon with the router service ahead of time. The returned pid is the
 			// only payload of the message posted below.
-			int pid = application.RouterService.PreInitialize(connectParameters.Url, logonRequest, new BriroVio.ContentPlatform.ContentGatewayApi.Common.LogonResponse(), new Address(managedEndPoint.EndPoint.Id, 0), timeoutPeriod);
+			int pid = ((RouterService)application.RouterService).PreInitialize(connectParameters.Url, logonRequest, new BriroVio.ContentPlatform.ContentGatewayApi.Common.LogonResponse(), new Address(managedEndPoint.EndPoint.Id, 0), timeoutPeriod);
 			
 			routerServiceEndPointId = application.RouterService.EndPoint.Id;
 
@@ -2533,7 +2533,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 			apiInfo.ApiVersion = version.ToString();
 				
 			// Middleware
-			System.Version mwVersion = MiddlewareVersionInfo.GetAssembly().GetName().Version;
+			global::System.Version mwVersion = MiddlewareVersionInfo.GetAssembly().GetName().Version;
 			apiInfo.MiddlewareBuildDateTime = BriroVio.Middleware.AssemblyBuildTime.GetBuildTime().ToString("G");
 			apiInfo.MiddlewareVersion = mwVersion.ToString();
 

@@ -8,6 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
     /// </summary>
     public class ContentGatewayClientStats
     {
+        public const int MessageType = Consts.MessageTypes.GatewayMessageStats;
         public static void Serialize(MessageBuilder messageBuilder, int numberOfFieldListValidatorConstructorCalls)
         {
             messageBuilder.AppendByte(currentVersion, Endian.LittleEndian);

@@ -8,6 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
     /// </summary>
     public class DynamicConflationInfo
     {
+        public const int MessageType = Consts.MessageTypes.GatewayMessageDynamicConflationChange;
         public long SubscriptionCookie;
 
         public ConflationType IdealConflationType;

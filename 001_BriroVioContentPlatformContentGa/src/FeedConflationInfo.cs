@@ -8,6 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
     /// </summary>
     public class FeedConflationInfo
     {
+        public const int MessageType = Consts.MessageTypes.GatewayMessageFeedConflationChange;
         public Byte PermissionLevel;
         public Int32 TableNumber;
 

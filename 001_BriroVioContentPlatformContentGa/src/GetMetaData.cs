@@ -1,12 +1,11 @@
 namespace BriroVio.ContentPlatform.ContentGatewayApi
 {
-    using System.Collections;
-    using System.Collections.Generic;
+    using global::System.Collections;
+    using global::System.Collections.Generic;
 
     using BriroVio.Middleware;
     using BriroVio.Middleware.System;
     using BriroVio.Middleware.BrivaTec;
-    using BriroVio.Middleware.Connection;
     using BriroVio.Middleware.Database;
 
     using BriroVio.ContentPlatform.ContentGatewayApi.Common;

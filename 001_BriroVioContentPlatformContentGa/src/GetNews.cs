@@ -1,7 +1,6 @@
 namespace BriroVio.ContentPlatform.ContentGatewayApi
 {
     using BriroVio.Middleware;
-    using BriroVio.Middleware.Connection;
     using BriroVio.Middleware.BrivaTec;
     using BriroVio.Middleware.System;
 

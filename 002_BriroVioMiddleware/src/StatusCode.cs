@@ -168,7 +168,64 @@ namespace BriroVio.Middleware
         /// <summary>
         /// StatusCodeNum must stay last so that its value equals the number of real codes.
         /// </summary>
+        [EnumDescription("api not in connected state")]
+        ApiNotInConnectedState,
+        [EnumDescription("not logged on")]
+        NotLoggedOn,
+        [EnumDescription("missing user id")]
+        MissingUserId,
+        [EnumDescription("missing password")]
+        MissingPassword,
+        [EnumDescription("user name in use")]
+        UsernameInUse,
+        [EnumDescription("not available")]
+        StatusCodeNotAvailable,
+        [EnumDescription("failed prerequisite")]
+        FailedPrerequisite,
+        [EnumDescription("system error")]
+        SystemError,
+        [EnumDescription("internal software error")]
+        InternalSoftware,
+        [EnumDescription("unknown service message")]
+        UnknownServiceMessage,
+        [EnumDescription("message type not same as sent")]
+        ErrorMessageTypeNotSameAsSent,
+        [EnumDescription("invalid content gateway request")]
+        ErrorContentGatewayInvalidRequest,
+        [EnumDescription("bad pattern")]
+        Gateway_BadPattern,
+        [EnumDescription("not a message of the open service")]
+        CCAT_OpenServiceNonMsg,
+        [EnumDescription("field not defined")]
+        FieldNotDefined,
+        [EnumDescription("unexpected field status")]
+        UnexpectedFieldStatus,
+        [EnumDescription("unknown field type status")]
+        UnknownMelvilixFieldTypeStatus,
+        [EnumDescription("field type mismatch")]
+        MelvilixFieldTypeMismatch,
+        [EnumDescription("field type is valid")]
+        MelvilixFieldTypeIsValid,
+        [EnumDescription("field type has been overwritten")]
+        MelvilixFieldTypeHasBeenOverwritten,
         [EnumDescription("")]
-        StatusCodeNum // This item must remain last.
+        StatusCodeNum, // This item must remain last of the values; the names below are aliases.
+
+        // Names used by the content gateway client for existing codes.
+        Success = StatusCodeSuccess,
+        Normal = StatusCodeSuccess,
+        Pending = StatusCodePending,
+        PendingAsync = StatusCodePending,
+        TimedOut = StatusCodeTimeout,
+        TimeLimitExceeded = StatusCodeTimeout,
+        InvalidArguments = StatusCodeInvalidParameter,
+        StatusCodeRequestValueOutOfRange = StatusCodeOutOfRange,
+        StatusCodeUnsupportedVersion = StatusCodeInvalidVersion,
+        IncompatibleApiVersions = StatusCodeInvalidVersion,
+        StatusCodeInvalidData = StatusCodeInvalidFormat,
+        EncodingError = StatusCodeInvalidFormat,
+        CCAT_MalformedMessage = StatusCodeInvalidFormat,
+        TransitionError = StatusCodeWrongState,
+        StatusCodeNotLoggedOn = NotLoggedOn
     }
 }

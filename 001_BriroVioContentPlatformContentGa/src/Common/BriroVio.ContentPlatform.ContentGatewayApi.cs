@@ -11,7 +11,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 		/// <param name="messageValidator">The inbound message.</param>
 		/// <param name="map">The map of universal field helpers.</param>
 		/// <param name="shouldClearContainer">Whether to clear the map before adding values.</param>
-		internal static void Deserialize(BriroVio.Middleware.BrivaTec.MessageValidator messageValidator, System.Collections.Generic.IDictionary<int, UniversalFieldHelper> map, bool shouldClearContainer)
+		internal static void Deserialize(BriroVio.Middleware.BrivaTec.MessageValidator messageValidator, global::System.Collections.Generic.IDictionary<int, UniversalFieldHelper> map, bool shouldClearContainer)
 		{
 			//	deserialize universal varray of varray...
 			//	deserialize universal varray count	
@@ -71,13 +71,14 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 	/// </summary>
 	public class UnsubscribeCookieSymbolIdListRequest
 	{
+	    public const int MessageType = Consts.MessageTypes.GatewayMessageUnsubscribeCookieSymbolList;
 		/// <summary>
 		///	Serializes the message. Will use untagged format (version 7) if the requested version is newer or not defined.
 		/// </summary>
 		/// <param name="messageBuilder">The message builder where the message will be appended</param>
 		/// <param name="subscriptionCookie">The subscription cookie</param>
 		/// <param name="symbolIdList">The list of symbols to unsubscribe</param>
-		public static void Serialize(BriroVio.Middleware.BrivaTec.MessageBuilder messageBuilder, long subscriptionCookie, System.Collections.Generic.IList<SymbolId> symbolIdList)
+		public static void Serialize(BriroVio.Middleware.BrivaTec.MessageBuilder messageBuilder, long subscriptionCookie, global::System.Collections.Generic.IList<SymbolId> symbolIdList)
 		{
 			// The cookie goes on the wire as 32 bits. The cast from long keeps only the low 32
 			// bits, so a value above uint.MaxValue or a negative value is sent truncated, with no
@@ -107,6 +108,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 	/// </remarks>
 	internal class UpdateClientConflationParametersRequest
 	{
+	    public const int MessageType = Consts.MessageTypes.GatewayRequestUpdateClientConflationParameters;
 		/// <summary>
 		///	Message structure for UpdateClientConflationParametersRequest.
 		/// </summary>
@@ -116,8 +118,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 			/// This map is static and is filled once by the static constructor. Every Message
 			/// shares it, so it must not be changed per instance.
 			/// </summary>
-			public static System.Collections.Generic.IDictionary<byte, BriroVio.Middleware.GenericMessage.IGenericField> fieldsMap =
-				new System.Collections.Generic.Dictionary<byte, BriroVio.Middleware.GenericMessage.IGenericField>();
+			public static global::System.Collections.Generic.IDictionary<byte, BriroVio.Middleware.GenericMessage.IGenericField> fieldsMap =
+				new global::System.Collections.Generic.Dictionary<byte, BriroVio.Middleware.GenericMessage.IGenericField>();
 
 			/// <summary>
 			/// The field must be created before the static constructor runs AddField. Static field
@@ -148,7 +150,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 		/// </summary>
 		/// <param name="messageBuilder">The message builder where the message will be appended</param>
 		/// <param name="clientConflationParameters">The client conflation parameters</param>
-		internal static void Serialize(BriroVio.Middleware.BrivaTec.MessageBuilder messageBuilder, BriroVio.ContentPlatform.ContentGatewayApi.Common.ClientConflationParameters clientConflationParameters)
+		internal static void Serialize(BriroVio.Middleware.BrivaTec.MessageBuilder messageBuilder, BriroVio.ContentPlatform.ContentGatewayApi.ClientConflationParameters clientConflationParameters)
 		{
 			// The cast to uint truncates a BandwidthThreshold that does not fit in 32 bits. The
 			// field is mandatory, so it is always written.
@@ -258,6 +260,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 	/// </summary>
 	internal class UpdateSubscriptionConflationParametersRequest
 	{
+	    public const int MessageType = Consts.MessageTypes.GatewayRequestUpdateSubscriptionConflationParameters;
 		/// <summary>
 		///	Serializes the message.
 		/// </summary>

@@ -402,7 +402,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 
             if (isFieldRulesPresent)
             {
-                int fieldRuleHeader = messageValidator.ValidateUnsignedBinaryIntegralByte();
+                short fieldRuleHeader = messageValidator.ValidateUnsignedBinaryIntegralByte();
                 fieldStatus = (byte)FieldRuleDefinitions.GetFieldStatus(fieldRuleHeader);
 
                 // Status values above Overwritten are unknown, and the payload is rejected.
@@ -468,7 +468,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 
             if (isFieldRulesPresent)
             {
-                int fieldRuleHeader = messageValidator.ValidateUnsignedBinaryIntegralByte();
+                short fieldRuleHeader = messageValidator.ValidateUnsignedBinaryIntegralByte();
                 fieldStatus = (byte)FieldRuleDefinitions.GetFieldStatus(fieldRuleHeader);
 
                 if (fieldStatus > FieldStatuses.Overwritten)
@@ -532,7 +532,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
             if (isFieldRulesPresent)
             {
                 // Validate field rules
-                int fieldRuleHeader = messageValidator.ValidateUnsignedBinaryIntegralByte();
+                short fieldRuleHeader = messageValidator.ValidateUnsignedBinaryIntegralByte();
                 int fieldStatus = FieldRuleDefinitions.GetFieldStatus(fieldRuleHeader);
                 if (fieldStatus > FieldStatuses.Overwritten)
                 {
@@ -693,7 +693,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
                 {
                     if (iteratorPos == -1 || iteratorPos >= this.fieldListValidator.fieldIdList.Count)
                     {
-                        throw new System.InvalidOperationException();
+                        throw new global::System.InvalidOperationException();
                     }
 
                     // Yields fields in the order their ids were first added.
@@ -711,7 +711,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
                 {
                     if (iteratorPos == -1 || iteratorPos >= this.fieldListValidator.fieldIdList.Count)
                     {
-                        throw new System.InvalidOperationException();
+                        throw new global::System.InvalidOperationException();
                     }
 
                     return fieldListValidator.cachedFieldList[fieldListValidator.fieldIdList[iteratorPos]].field;

@@ -7,6 +7,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     /// </summary>
     public class GetContentGatewayInfoRequest
     {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestGetServerInfo;
         public static void Serialize(MessageBuilder messageBuilder)
         {
         }

@@ -7,6 +7,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     /// </summary>
     public class GetSubscriptionInfoRequest
     {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestGetSubscriptionInfo;
         public static void Serialize(MessageBuilder messageBuilder, byte permissionLevel)
         {
             messageBuilder.AppendByte(permissionLevel);

@@ -4,6 +4,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 {
     public class GetSubscriptionInfoResponse
     {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestGetSubscriptionInfo;
         /// <summary>
         /// Field layout depends on the message version: V8 and later use the wider symbol map
         /// encoding, and older versions use Deserialize16.

@@ -5,7 +5,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 {
     public class HeartbeatMessage
     {
-        public FieldTypes.DateTime DateTime = new FieldTypes.DateTime();
+        public const int MessageType = Consts.MessageTypes.GatewayMessageHeartbeat;
+        public BriroVio.Middleware.FieldTypes.DateTime DateTime = new BriroVio.Middleware.FieldTypes.DateTime();
 
         public void Deserialize(MessageValidator messageValidator)
         {

@@ -17,6 +17,9 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     /// </summary>
     public class LogonRequest : OpenServiceRequest
     {
+        // The logon is the open-service request of the router service.
+        public const int MessageType = 1031;
+        public const long IgnorePasswordFlag = 0x04;
         public string UserId = "";
         public string Password = "";
         public string ApiInfo = "";

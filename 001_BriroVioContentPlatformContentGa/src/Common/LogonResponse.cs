@@ -5,6 +5,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 {
     public class LogonResponse : OpenServiceResponse
     {
+        public const int MessageType = LogonRequest.MessageType;
         public byte TimeSeriesProtocolVersion;
         public byte ProtocolVersion;
         public byte SymbolDirectoryProtocolVersion = 0;

@@ -9,6 +9,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     /// </summary>
     public class NewsUpdate
     {
+        public const int MessageType = Consts.MessageTypes.GatewayMessageNewsUpdate;
         public const byte FlagNone = 0x00;
         public const byte FlagDelete = 0x01;
         public byte Flags;

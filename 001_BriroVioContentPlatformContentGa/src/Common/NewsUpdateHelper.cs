@@ -8,7 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         public static StatusCode Deserialize(ContentGatewayClient client, HeapMessage update, NewsUpdate newsUpdate)
         {
             // Any other message type is rejected before the client decodes it.
-            if (MessageType.ENS_ContentGatewayNewsUpdateMessage != update.MessageType)
+            if ((int)MessageType.ENS_ContentGatewayNewsUpdateMessage != update.MessageType)
             {
                 return StatusCode.CCAT_OpenServiceNonMsg;
             }

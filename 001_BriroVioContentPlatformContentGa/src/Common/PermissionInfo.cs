@@ -19,15 +19,15 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 
             public TypeEnum Type;
             public string Name;
-            System.Collections.Generic.IList<int> fieldIdList = null;
+            global::System.Collections.Generic.IList<int> fieldIdList = null;
 
-            public System.Collections.Generic.IList<int> FieldIdList
+            public global::System.Collections.Generic.IList<int> FieldIdList
             {
                 get
                 {
                     if (fieldIdList == null)
                     {
-                        fieldIdList = new System.Collections.Generic.List<int>();
+                        fieldIdList = new global::System.Collections.Generic.List<int>();
                     }
                     return fieldIdList;
                 }
@@ -37,7 +37,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         /// <summary>
         /// One map per permission level; the constructor always sizes this array to 2.
         /// </summary>
-        public System.Collections.Generic.IDictionary<int, PermissionIdInfo>[] PermissionLevelInfo;
+        public global::System.Collections.Generic.IDictionary<int, PermissionIdInfo>[] PermissionLevelInfo;
 
         public UInt SymbolSubscriptionQuota;
 
@@ -45,12 +45,12 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         {
             SymbolSubscriptionQuota = new UInt();
 
-            PermissionLevelInfo = new System.Collections.Generic.IDictionary<int, PermissionIdInfo>[2];
+            PermissionLevelInfo = new global::System.Collections.Generic.IDictionary<int, PermissionIdInfo>[2];
 
             for (int index = 0; index < PermissionLevelInfo.Length; ++index)
             {
                 // Sorted maps keep permission ids in ascending order when enumerated.
-                PermissionLevelInfo[index] = new System.Collections.Generic.SortedDictionary<int, PermissionIdInfo>();
+                PermissionLevelInfo[index] = new global::System.Collections.Generic.SortedDictionary<int, PermissionIdInfo>();
             }
         }
     }

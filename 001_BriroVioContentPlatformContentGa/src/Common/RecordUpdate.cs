@@ -6,6 +6,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 {
     public class RecordUpdate
     {
+        public const int MessageType = Consts.MessageTypes.GatewayMessageRecordUpdate;
         public const byte FlagNone = 0x00;
         public const byte FlagDelete = 0x01;
         public const byte FlagStale = 0x02;

@@ -27,15 +27,15 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
             if (messageValidator.MessageVersion >= 4) {
                 recordUpdate.PermissionId = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.Big);
             } else {
-                recordUpdate.PermissionId = RecordUpdate.PermissionIdNone;
+                recordUpdate.PermissionId = Consts.PermissionIds.PermissionIdNone;
             }
 
             // The flags byte read first decides whether the optional request key and relationship
             // id follow.
-            if ((recordUpdate.Flags & RecordUpdate.FlagsBitMaskRequestKey) != 0) {
+            if ((recordUpdate.Flags & RecordUpdate.FlagRequestKey) != 0) {
                 SymbolIdSerializer.Deserialize( messageValidator, recordUpdate.RequestKey, (messageValidator.MessageVersion <= 6) );
             }
-            if ((recordUpdate.Flags & RecordUpdate.FlagsBitMaskRelationshipId) != 0) {
+            if ((recordUpdate.Flags & RecordUpdate.FlagRelationshipId) != 0) {
                 recordUpdate.RelationshipId = messageValidator.ValidateUnsignedBinaryIntegralShort( Endian.Big );
             }
             // Field data always comes last, after any optional parts.
@@ -47,7 +47,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
         /// symbolStringBuilder and SymbolId.Symbol stays null after Reset; the request key still
         /// fills its own Symbol.
         /// </summary>
-        public static void Deserialize(MessageValidator messageValidator, RecordUpdate recordUpdate, System.Text.StringBuilder symbolStringBuilder) {
+        public static void Deserialize(MessageValidator messageValidator, RecordUpdate recordUpdate, global::System.Text.StringBuilder symbolStringBuilder) {
             recordUpdate.Reset();
             recordUpdate.Flags = messageValidator.ValidateUnsignedBinaryIntegralByte( Endian.Big );
             SymbolIdSerializer.Deserialize(messageValidator, recordUpdate.SymbolId, symbolStringBuilder, (messageValidator.MessageVersion <= 6));
@@ -57,13 +57,13 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
             if (messageValidator.MessageVersion >= 4) {
                 recordUpdate.PermissionId = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.Big);
             } else {
-                recordUpdate.PermissionId = RecordUpdate.PermissionIdNone;
+                recordUpdate.PermissionId = Consts.PermissionIds.PermissionIdNone;
             }
 
-            if ((recordUpdate.Flags & RecordUpdate.FlagsBitMaskRequestKey) != 0) {
+            if ((recordUpdate.Flags & RecordUpdate.FlagRequestKey) != 0) {
                 SymbolIdSerializer.Deserialize( messageValidator, recordUpdate.RequestKey, (messageValidator.MessageVersion <= 6) );
             }
-            if ((recordUpdate.Flags & RecordUpdate.FlagsBitMaskRelationshipId) != 0) {
+            if ((recordUpdate.Flags & RecordUpdate.FlagRelationshipId) != 0) {
                 recordUpdate.RelationshipId = messageValidator.ValidateUnsignedBinaryIntegralShort( Endian.Big );
             }
             FieldDataSerializer.Deserialize(messageValidator, recordUpdate.FieldData);
@@ -84,7 +84,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
         /// <summary>
         /// Header only read with the symbol text written into the caller's StringBuilder.
         /// </summary>
-        public static void DeserializeHeader(MessageValidator messageValidator, RecordUpdate recordUpdate, System.Text.StringBuilder symbolStringBuilder) {
+        public static void DeserializeHeader(MessageValidator messageValidator, RecordUpdate recordUpdate, global::System.Text.StringBuilder symbolStringBuilder) {
             recordUpdate.Flags = 0;
             recordUpdate.SymbolId.Reset();
 

@@ -35,7 +35,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
             if (messageValidator.MessageVersion >= 4) {
                 responseBlock.PermissionId = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.Big);
             } else {
-                responseBlock.PermissionId = RecordUpdate.PermissionIdNone;
+                responseBlock.PermissionId = Consts.PermissionIds.PermissionIdNone;
             }
             // From version 6 the flags have their own byte. Before that, staleness was shown by
             // status value 1.

@@ -4,6 +4,7 @@ using BriroVio.ContentPlatform.ContentGatewayApi.Consts;
 
 namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
     public class SubscribeFeedRequest {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestSubscribeFeed;
 
         /// <summary>
         /// A feed request body is just the feed parameters.

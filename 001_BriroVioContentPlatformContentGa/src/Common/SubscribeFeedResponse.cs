@@ -4,6 +4,7 @@ using BriroVio.ContentPlatform.ContentGatewayApi.RequestParameters;
 
 namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
     public class SubscribeFeedResponse {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestSubscribeFeed;
         /// <summary>
         /// The cookie is an unsigned 32 bit value held in a long. The ref parameter is only set
         /// once the read succeeds.

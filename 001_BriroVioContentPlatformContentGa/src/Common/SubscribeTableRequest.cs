@@ -9,6 +9,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
     /// subscribing to tables' update.
     /// </summary>
     public class SubscribeTableRequest {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestSubscribeTable;
 
         /// <summary>
         /// The version is checked here as well as in the base serializer, so an old builder fails

@@ -6,6 +6,7 @@ using BriroVio.ContentPlatform.ContentGatewayApi.RequestParameters;
 
 namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
     public class SubscribeTableResponse {
+        public const int MessageType = Consts.MessageTypes.GatewayRequestSubscribeTable;
         /// <summary>
         /// Reads the 32 bit unsigned cookie into a long and sets the ref only after a successful
         /// read.

@@ -12,6 +12,12 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Consts {
         // Field was not permissioned for the specified permission set.
         public const byte FieldStatusNotPermissioned = 3;
 
+        // Statuses of a field rule in a field list; Overwritten is the highest.
+        public const byte Defined = FieldStatusDefined;
+        public const byte Initialized = 1;
+        public const byte WritesApplied = 2;
+        public const byte Overwritten = 3;
+
         /// <summary>
         /// Returns null for any value outside 0 to 3, so callers must check for null before using
         /// the result.

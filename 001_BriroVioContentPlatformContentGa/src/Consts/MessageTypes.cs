@@ -4,7 +4,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Consts {
     /// <summary>
     /// Marked not CLS-compliant because every constant here is a ushort.
     /// </summary>
-    [System.CLSCompliant(false)]
+    [global::System.CLSCompliant(false)]
     public class MessageTypes {
         // Message Classes
         public const ushort MessageClassSystem = 0;

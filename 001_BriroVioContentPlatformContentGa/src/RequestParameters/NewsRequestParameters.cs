@@ -109,7 +109,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.RequestParameters
 
         public void Deserialize(MessageValidator messageValidator)
         {
-            throw new System.Exception("The method or operation is not implemented.");
+            throw new global::System.Exception("The method or operation is not implemented.");
         }
 
         #endregion

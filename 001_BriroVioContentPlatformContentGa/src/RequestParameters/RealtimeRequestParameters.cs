@@ -123,7 +123,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.RequestParameters
 
         public virtual void Deserialize(MessageValidator messageValidator)
         {
-            throw new System.Exception("The method or operation is not implemented.");
+            throw new global::System.Exception("The method or operation is not implemented.");
         }
 
         #endregion

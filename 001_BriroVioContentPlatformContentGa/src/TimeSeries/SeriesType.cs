@@ -111,4 +111,23 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TimeSeries
         [EnumDescription("Detailed trade info")]
         TickTypeTradeInfo = 10,
     }
+
+    /// <summary>
+    /// How a period of a time-series request is given: a date and time, a count, a data point
+    /// address, now, or no limit.
+    /// </summary>
+    public enum PeriodTypeEnum : byte
+    {
+        PeriodTypeLocalDateTime,
+        PeriodTypeUtcDateTime,
+        PeriodTypeTradingDayCount,
+        PeriodTypeDataPointCount,
+        PeriodTypeDataPointAddress,
+        PeriodTypeNow,
+        PeriodTypeInfinity
+    }
+
+    public enum FieldFilterTypeEnum : byte
+    {
+    }
 }

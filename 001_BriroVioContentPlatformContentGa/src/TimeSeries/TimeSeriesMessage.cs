@@ -1,8 +1,8 @@
 using System;
-using Middleware = BriroVio.Middleware.BrivaTec;
 
 namespace BriroVio.ContentPlatform.ContentGatewayApi.TimeSeries
 {
+    using Middleware = BriroVio.Middleware.BrivaTec;
     /// <summary>
     /// Writes the leading version byte of every time-series request.
     /// </summary>

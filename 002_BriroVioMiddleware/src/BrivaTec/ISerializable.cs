@@ -3,7 +3,13 @@ namespace BriroVio.Middleware.BrivaTec
     public enum Endian
     {
         EndianLittle = 0,
-        EndianBig = 1
+        EndianBig = 1,
+        LittleEndian = EndianLittle,
+        Big = EndianBig,
+        /// <summary>
+        /// Network order, used by the overloads that take no endian argument.
+        /// </summary>
+        Default = EndianBig
     }
 
     /// <summary>

@@ -323,6 +323,12 @@ namespace BriroVio.Middleware.BrivaTec
 			return true;
 		}
 
+		// Overloads without an endian argument write in Endian.Default (network order).
+		public void AppendByte(byte value) { AppendByte(value, Endian.Default); }
+		public void AppendUShort(ushort value) { AppendUShort(value, Endian.Default); }
+		public void AppendUInt(uint value) { AppendUInt(value, Endian.Default); }
+		public void AppendInt(int value) { AppendInt(value, Endian.Default); }
+
 		/// <summary >The AppendByte method adds a byte value to the ongoing message being build.</summary>
 		/// <param name="value">A byte value is passed to transmit</param>
 		/// <param name="endian">The byte order of byte value being passed</param>

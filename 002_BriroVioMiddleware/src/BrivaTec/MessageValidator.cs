@@ -240,6 +240,14 @@ namespace BriroVio.Middleware.BrivaTec
         #endregion
 
 
+        // Overloads without an endian argument read in Endian.Default (network order).
+        public byte ValidateUnsignedBinaryIntegralByte() { return ValidateUnsignedBinaryIntegralByte(Endian.Default); }
+        public ushort ValidateUnsignedBinaryIntegralShort() { return ValidateUnsignedBinaryIntegralShort(Endian.Default); }
+        public uint ValidateUnsignedBinaryIntegralInt() { return ValidateUnsignedBinaryIntegralInt(Endian.Default); }
+        public ulong ValidateUnsignedBinaryIntegral(int size) { return ValidateUnsignedBinaryIntegral(size, Endian.Default); }
+        public byte ValidateUnsignedBinaryIntegralByte(byte lower, byte upper) { return ValidateUnsignedBinaryIntegralByte(lower, upper, Endian.Default); }
+        public ushort ValidateUnsignedBinaryIntegralShort(ushort lower, ushort upper) { return ValidateUnsignedBinaryIntegralShort(lower, upper, Endian.Default); }
+
         /// <summary>
         /// Validate an unsigned binary integral byte (8-bit)
         /// </summary>

@@ -42,6 +42,10 @@ namespace BriroVio.Middleware.FieldTypes
         /// <summary>
         /// Count sentinel with no description; keep it last.
         /// </summary>
-        NumberOfFieldTypes
+        NumberOfFieldTypes,
+
+        // Lowest and highest type ids of a serialized field.
+        AsciiLong = FieldTypeDate,
+        UnsignedLongLong = FieldTypeCrcBlob
     };
 }

@@ -25,6 +25,11 @@ namespace BriroVio.Middleware.GenericMessage
 		/// See <see cref=" BriroVio.Middleware.GenericMessage.FieldType"/> to see actual supported field types.
 		/// </param>
 		/// <param name="traits">The field traits.</param>
+		public Field(byte fieldId, FieldType fieldType)
+			: this(fieldId, fieldType, FieldTraits.MandatoryTraits)
+		{
+		}
+
 		public Field(byte fieldId, FieldType fieldType, FieldTraits traits)
 		{
 			this.fieldId = fieldId;

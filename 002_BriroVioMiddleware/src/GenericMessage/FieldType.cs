@@ -14,6 +14,19 @@ namespace BriroVio.Middleware.GenericMessage
         String,
         Uuid,
         Address,
-        DateTime
+        DateTime,
+
+        // Names used by the content gateway client.
+        Byte = UInt8,
+        Integer = UInt8,
+        UnsignedInteger1 = UInt8,
+        UnsignedShort = UInt16,
+        UnsignedInteger2 = UInt16,
+        UInt = UInt32,
+        UnsignedInt = UInt32,
+        UnsignedInteger = UInt32,
+        UnsignedInteger4 = UInt32,
+        Binary = Uuid,
+        Message = Address
     }
 }

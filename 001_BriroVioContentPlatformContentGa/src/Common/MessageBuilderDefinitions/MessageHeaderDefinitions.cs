@@ -5,7 +5,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common.MessageBuilderDefini
 /// </summary>
 /// <remarks>For internal BriroVio use only.</remarks>
 /// <exclude/>
-	[System.CLSCompliant(false)]
+	[global::System.CLSCompliant(false)]
 	public class MessageHeaderDefinitions
 	{
 		/// <summary>
