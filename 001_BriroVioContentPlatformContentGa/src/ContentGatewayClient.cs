@@ -702,9 +702,9 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 
 			// Send LogonRequest
 			MessageBuilder messageBuilder = new MessageBuilder();
-			// The request body is just the pid from PreInitialize, written as a big-endian 32-bit
-			// value.
-			messageBuilder.AppendUInt((UInt32)pid, Endian.Big);
+			// The request body is just the pid from PreInitialize, written as a little-endian 32-bit
+			// value, as the router service reads it.
+			messageBuilder.AppendUInt((UInt32)pid, Endian.EndianLittle);
 
 			RequestId requestId = syncRequestId != null ? syncRequestId.RequestId : RequestId.GenerateEmptyRequestId();
 			

@@ -17,8 +17,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     /// </summary>
     public class LogonRequest : OpenServiceRequest
     {
-        // The logon is the open-service request of the router service.
-        public const int MessageType = 1031;
+        // The in-process request that has the router service open the circuit and send the logon.
+        public const int MessageType = BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.RouterRequestInitialize;
         public const long IgnorePasswordFlag = 0x04;
         public string UserId = "";
         public string Password = "";

@@ -5,7 +5,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 {
     public class LogonResponse : OpenServiceResponse
     {
-        public const int MessageType = LogonRequest.MessageType;
+        // The open-service reply of the router service.
+        public const int MessageType = BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.RouterRequestInternalSyn;
         public byte TimeSeriesProtocolVersion;
         public byte ProtocolVersion;
         public byte SymbolDirectoryProtocolVersion = 0;

@@ -1,0 +1,56 @@
+// Stand-in for the content gateway: writes what only the gateway sends (record updates, field
+// data, realtime response blocks), mirroring the client's deserializers in CG/Common.
+using System.Collections.Generic;
+using BriroVio.Middleware.BrivaTec;
+using BriroVio.Middleware.FieldTypes;
+using BriroVio.ContentPlatform.ContentGatewayApi.Common.MessageBuilderDefinitions;
+
+namespace BriroVio.ContentGatewayServer
+{
+    public static class GatewayWriter
+    {
+        /// <summary>
+        /// Field data: ushort LE length, then per field its header, type and value.
+        /// </summary>
+        public static void WriteFieldData(MessageBuilder messageBuilder, IEnumerable<KeyValuePair<int, IFieldType>> fields)
+        {
+            MessageBuilder fieldList = new MessageBuilder();
+            foreach (KeyValuePair<int, IFieldType> field in fields)
+            {
+                fieldList.AppendUShort(FieldHeaderDefinitions.GetFieldHeader(field.Key, true));
+                fieldList.AppendByte((byte)field.Value.Type);
+                field.Value.SerializeLengthAndBody(fieldList);
+            }
+            messageBuilder.AppendUShort((ushort)fieldList.Length, Endian.EndianLittle);
+            messageBuilder.AppendBytes(fieldList.Message, 0, fieldList.Length);
+        }
+
+        public static void WriteSymbolId(MessageBuilder messageBuilder, int tableNumber, string symbol, bool useContext)
+        {
+            messageBuilder.AppendUShort((ushort)tableNumber, Endian.Big);
+            if (useContext)
+            {
+                messageBuilder.AppendUInt(uint.MaxValue, Endian.Big);
+            }
+            messageBuilder.AppendString(symbol);
+        }
+
+        /// <summary>
+        /// A record update (RecordUpdateSerializer.Deserialize) with no request key or relationship id.
+        /// </summary>
+        public static void WriteRecordUpdate(MessageBuilder messageBuilder, int protocolVersion, byte flags, int tableNumber, string symbol,
+            ushort updateId, IEnumerable<KeyValuePair<int, IFieldType>> fields)
+        {
+            messageBuilder.AppendByte(flags, Endian.Big);
+            WriteSymbolId(messageBuilder, tableNumber, symbol, protocolVersion <= 6);
+            messageBuilder.AppendUShort(updateId, Endian.Big);
+            messageBuilder.AppendByte(0, Endian.Big); // event type none
+            messageBuilder.AppendByte(0); // permission level type without delay
+            if (protocolVersion >= 4)
+            {
+                messageBuilder.AppendUShort(0, Endian.Big);
+            }
+            WriteFieldData(messageBuilder, fields);
+        }
+    }
+}
