@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using BriroVio.Middleware.BrivaTec;
 using BriroVio.Middleware.FieldTypes;
+using BriroVio.ContentPlatform.ContentGatewayApi.Common;
 using BriroVio.ContentPlatform.ContentGatewayApi.Common.MessageBuilderDefinitions;
 
 namespace BriroVio.ContentGatewayServer
@@ -51,6 +52,27 @@ namespace BriroVio.ContentGatewayServer
                 messageBuilder.AppendUShort(0, Endian.Big);
             }
             WriteFieldData(messageBuilder, fields);
+        }
+
+        /// <summary>
+        /// A realtime response block (ResponseBlockSerializer.Deserialize, version 8 and up): the
+        /// record's fields, or status SourceNotFound when there is no record.
+        /// </summary>
+        public static void WriteResponseBlock(MessageBuilder messageBuilder, int tableNumber, string symbol, int relationshipId,
+            IEnumerable<KeyValuePair<int, IFieldType>> fields)
+        {
+            ResponseBlock.StatusEnum status = fields == null ? ResponseBlock.StatusEnum.StatusSourceNotFound
+                : relationshipId != 0 ? ResponseBlock.StatusEnum.StatusRelationshipNotFound : ResponseBlock.StatusEnum.StatusSuccess;
+            messageBuilder.AppendByte((byte)status, Endian.Big);
+            messageBuilder.AppendUShort((ushort)relationshipId, Endian.Big);
+            messageBuilder.AppendUShort(0, Endian.Big); // permission id
+            messageBuilder.AppendByte(0x40 | 0x80, Endian.Big); // requested and response keys are the resolved key
+            WriteSymbolId(messageBuilder, tableNumber, symbol, false);
+            if (status == ResponseBlock.StatusEnum.StatusSuccess)
+            {
+                messageBuilder.AppendByte(0); // permission level type without delay
+                WriteFieldData(messageBuilder, fields);
+            }
         }
     }
 }

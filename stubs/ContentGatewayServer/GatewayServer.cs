@@ -1,0 +1,231 @@
+// Stand-in for the content gateway: listens on 127.0.0.1 only, one connection per accepted socket,
+// and answers logons and requests from the data it holds (GatewayData).
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BriroVio.Middleware;
+using BriroVio.Middleware.BrivaTec;
+using BriroVio.Middleware.FieldTypes;
+using BriroVio.Middleware.Protocols;
+using BriroVio.Middleware.System;
+
+namespace BriroVio.ContentGatewayServer
+{
+    public partial class GatewayServer
+    {
+        public const int ProtocolVersion = 9;
+
+        private readonly TcpListener listener;
+        private readonly List<Connection> connections = new List<Connection>();
+        private int nextCookie = 1;
+
+        public readonly GatewayData Data;
+
+        /// <summary>
+        /// Lines printed for what the clients report (monitor messages), for the console.
+        /// </summary>
+        public event Action<string> Report = Console.WriteLine;
+
+        public GatewayServer(GatewayData data, int port)
+        {
+            Data = data;
+            listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        public int Port
+        {
+            get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            Thread accept = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        Connection connection = new Connection(this, listener.AcceptTcpClient());
+                        lock (connections)
+                        {
+                            connections.Add(connection);
+                        }
+                        connection.Start();
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+                catch (ObjectDisposedException)
+                {
+                }
+            });
+            accept.IsBackground = true;
+            accept.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Stop();
+            foreach (Connection connection in Connections())
+            {
+                connection.Close();
+            }
+        }
+
+        internal List<Connection> Connections()
+        {
+            lock (connections)
+            {
+                return new List<Connection>(connections);
+            }
+        }
+
+        internal uint NewCookie()
+        {
+            return (uint)Interlocked.Increment(ref nextCookie);
+        }
+
+        internal void Remove(Connection connection)
+        {
+            lock (connections)
+            {
+                connections.Remove(connection);
+            }
+        }
+
+        /// <summary>
+        /// A line typed on the console: "update table symbol id=value ...".
+        /// </summary>
+        public void Command(string line)
+        {
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length >= 4 && words[0] == "update")
+            {
+                int table = int.Parse(words[1]);
+                SortedDictionary<int, IFieldType> changed;
+                lock (Data)
+                {
+                    changed = Data.Update(table, words[2], words, 3);
+                }
+                Publish(table, words[2], changed);
+            }
+        }
+
+        /// <summary>
+        /// Sends a record update to every connection subscribed to the record.
+        /// </summary>
+        public void Publish(int table, string symbol, IEnumerable<KeyValuePair<int, IFieldType>> fields)
+        {
+            MessageBuilder messageBuilder = new MessageBuilder();
+            GatewayWriter.WriteRecordUpdate(messageBuilder, ProtocolVersion, 0, table, symbol, 1, fields);
+            foreach (Connection connection in Connections())
+            {
+                if (connection.IsSubscribed(table, symbol))
+                {
+                    connection.Send(new HeapMessage(messageBuilder.Message, messageBuilder.Length, new RequestId(),
+                        BriroVio.ContentPlatform.ContentGatewayApi.Common.RecordUpdate.MessageType, false));
+                }
+            }
+        }
+
+        /// <summary>
+        /// One client connection: a read loop decoding BMS frames, and sends under a lock.
+        /// </summary>
+        internal partial class Connection : IProtocolCallback
+        {
+            private readonly GatewayServer server;
+            private readonly TcpClient client;
+            private readonly NetworkStream stream;
+            private readonly BMSProtocol protocol;
+            internal string UserId;
+
+            internal Connection(GatewayServer server, TcpClient client)
+            {
+                this.server = server;
+                this.client = client;
+                stream = client.GetStream();
+                protocol = new BMSProtocol(this);
+                protocol.Initialize(new ProtocolParams { IncomingCompression = "", OutgoingCompression = "" });
+            }
+
+            public int NoDelay
+            {
+                set { client.NoDelay = value != 0; }
+            }
+
+            internal void Start()
+            {
+                Thread reader = new Thread(Read);
+                reader.IsBackground = true;
+                reader.Start();
+            }
+
+            private void Read()
+            {
+                byte[] buffer = new byte[8192];
+                List<HeapMessage> messages = new List<HeapMessage>();
+                try
+                {
+                    int read;
+                    while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        protocol.OnRxBuffer(buffer, read);
+                        messages.Clear();
+                        protocol.GetProcessedMessages(messages);
+                        foreach (HeapMessage message in messages)
+                        {
+                            Dispatch(message);
+                        }
+                    }
+                }
+                catch (Exception exception) when (exception is System.IO.IOException || exception is ObjectDisposedException || exception is MiddlewareException)
+                {
+                }
+                Close();
+            }
+
+            internal void Send(HeapMessage message)
+            {
+                List<byte[]> buffers = new List<byte[]>();
+                lock (this)
+                {
+                    protocol.ConstructTxBuffers(message, buffers);
+                    try
+                    {
+                        foreach (byte[] buffer in buffers)
+                        {
+                            stream.Write(buffer, 0, buffer.Length);
+                        }
+                    }
+                    catch (Exception exception) when (exception is System.IO.IOException || exception is ObjectDisposedException)
+                    {
+                    }
+                }
+            }
+
+            /// <summary>
+            /// Replies to a request: its type, attributes On|Response|UseResponseAddress, its id
+            /// and response context.
+            /// </summary>
+            internal void Reply(HeapMessage request, MessageBuilder body, StatusCode status)
+            {
+                RequestId requestId = new RequestId();
+                requestId.ShallowCopy(request.RequestId);
+                requestId.Attributes = RequestId.AttributeOn | RequestId.AttributeResponse | RequestId.AttributeUseResponseAddress;
+                HeapMessage reply = new HeapMessage(body == null ? new byte[0] : body.Message, body == null ? 0 : body.Length, requestId, request.MessageType, false);
+                reply.StatusCode = status;
+                Send(reply);
+            }
+
+            internal void Close()
+            {
+                client.Close();
+                server.Remove(this);
+            }
+        }
+    }
+}
