@@ -623,9 +623,10 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 			int timeoutPeriod
 			)
 		{
-			// Only a client in the Uninitialized state may connect. Any other state, including
-			// Initialized after a failed logon or a break, returns TransitionError.
-			if (state != StateEnum.StateUninitialized)
+			// A client connects when it is Uninitialized, or Initialized again after a failed logon,
+			// a disconnect or a break, which lets a reconnect go through. Any other state returns
+			// TransitionError.
+			if (state != StateEnum.StateUninitialized && state != StateEnum.StateInitialized)
 			{
 				return StatusCode.TransitionError;
 			}
