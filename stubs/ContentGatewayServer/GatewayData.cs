@@ -11,6 +11,10 @@ namespace BriroVio.ContentGatewayServer
     public class GatewayData
     {
         public readonly Dictionary<string, string> Users = new Dictionary<string, string>();
+        /// <summary>
+        /// The other lines of the file (news, directory, history, ...), by their first word.
+        /// </summary>
+        public readonly Dictionary<string, List<string[]>> Lines = new Dictionary<string, List<string[]>>();
         public readonly Dictionary<int, SortedDictionary<string, SortedDictionary<int, IFieldType>>> Tables =
             new Dictionary<int, SortedDictionary<string, SortedDictionary<int, IFieldType>>>();
 
@@ -32,9 +36,30 @@ namespace BriroVio.ContentGatewayServer
                     case "record":
                         data.Update(int.Parse(words[1]), words[2], words, 3);
                         break;
+                    default:
+                        data.All(words[0]).Add(words);
+                        break;
                 }
             }
             return data;
+        }
+
+        public List<string[]> All(string keyword)
+        {
+            List<string[]> lines;
+            if (!Lines.TryGetValue(keyword, out lines))
+            {
+                Lines[keyword] = lines = new List<string[]>();
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// The words of a line from index on, joined again.
+        /// </summary>
+        public static string Text(string[] words, int index)
+        {
+            return string.Join(" ", words, index, words.Length - index);
         }
 
         /// <summary>

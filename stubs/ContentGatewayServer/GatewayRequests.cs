@@ -107,8 +107,12 @@ namespace BriroVio.ContentGatewayServer
                     case -MessageTypes.GatewayMessageStats:
                         server.Report(Monitor(message.MessageType, validator));
                         break;
+                    case MiddlewareMessageTypes.SystemRequestToken:
+                        // the client's answer to the token
+                        server.Report("token " + UserId + " answered");
+                        break;
                     default:
-                        if (isRequest)
+                        if (isRequest && !Query(message, validator))
                         {
                             Reply(message, null, StatusCode.StatusCodeNotSupported);
                         }

@@ -2,6 +2,7 @@
 // and answers logons and requests from the data it holds (GatewayData).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -42,6 +43,7 @@ namespace BriroVio.ContentGatewayServer
         public void Start()
         {
             listener.Start();
+            StartHeartbeats();
             Thread accept = new Thread(() =>
             {
                 try
@@ -70,6 +72,10 @@ namespace BriroVio.ContentGatewayServer
         public void Stop()
         {
             listener.Stop();
+            if (heartbeatTimer != null)
+            {
+                heartbeatTimer.Dispose();
+            }
             foreach (Connection connection in Connections())
             {
                 connection.Close();
@@ -98,11 +104,30 @@ namespace BriroVio.ContentGatewayServer
         }
 
         /// <summary>
-        /// A line typed on the console: "update table symbol id=value ...".
+        /// A line typed on the console: "update table symbol id=value ...", "news symbol headline",
+        /// "conflation ...", "token".
         /// </summary>
         public void Command(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length >= 3 && words[0] == "news")
+            {
+                PublishNews(words);
+            }
+            if (words.Length >= 6 && words[0] == "conflation")
+            {
+                PublishConflation(words);
+            }
+            if (words.Length == 1 && words[0] == "token")
+            {
+                // The system-request token: each logged-on client sends it back.
+                RequestId requestId = new RequestId(1);
+                requestId.Attributes = RequestId.AttributeOn;
+                foreach (Connection connection in Connections().Where(c => c.UserId != null))
+                {
+                    connection.Send(new HeapMessage(new byte[0], 0, requestId, MiddlewareMessageTypes.SystemRequestToken, false));
+                }
+            }
             if (words.Length >= 4 && words[0] == "update")
             {
                 int table = int.Parse(words[1]);

@@ -74,5 +74,32 @@ namespace BriroVio.ContentGatewayServer
                 WriteFieldData(messageBuilder, fields);
             }
         }
+
+        /// <summary>
+        /// A table specification as TableSpecification.Deserialize reads it.
+        /// </summary>
+        public static void WriteTableSpecification(MessageBuilder messageBuilder, string name, IList<BriroVio.Middleware.Database.FieldSpecification> fields)
+        {
+            messageBuilder.AppendByte(BriroVio.Middleware.Database.TableSpecification.Version, Endian.EndianLittle);
+            messageBuilder.AppendString(name);
+            messageBuilder.AppendUInt(0, Endian.EndianLittle); // unmanaged
+            messageBuilder.AppendUInt(0, Endian.EndianLittle); // properties
+            messageBuilder.AppendUInt((uint)fields.Count, Endian.EndianLittle);
+            long offset = 0;
+            foreach (BriroVio.Middleware.Database.FieldSpecification field in fields)
+            {
+                messageBuilder.AppendUInt((uint)field.id, Endian.EndianLittle);
+                messageBuilder.AppendString(field.name);
+                messageBuilder.AppendUInt((uint)field.type, Endian.EndianLittle);
+                messageBuilder.AppendUInt((uint)field.maxLength, Endian.EndianLittle);
+                messageBuilder.AppendUInt((uint)offset, Endian.EndianLittle);
+                messageBuilder.AppendUInt((uint)field.properties, Endian.EndianLittle);
+                offset += field.maxLength;
+            }
+            messageBuilder.AppendUInt(0, Endian.EndianLittle); // initial max records
+            messageBuilder.AppendUInt((uint)offset, Endian.EndianLittle); // record length
+            messageBuilder.AppendUInt(0, Endian.EndianLittle); // records to grow by
+            messageBuilder.AppendUInt(0, Endian.EndianLittle); // cache size
+        }
     }
 }
