@@ -29,10 +29,57 @@ namespace BriroVio.ContentGatewayServer
         /// </summary>
         public event Action<string> Report = Console.WriteLine;
 
-        public GatewayServer(GatewayData data, int port)
+        /// <summary>
+        /// Whether plain TCP connections speak AMS rather than BMS.
+        /// </summary>
+        public readonly bool Ams;
+
+        public GatewayServer(GatewayData data, int port, bool ams = false)
         {
             Data = data;
+            Ams = ams;
             listener = new TcpListener(IPAddress.Loopback, port);
+        }
+
+        /// <summary>
+        /// A connection speaks BMS or AMS, or it is an HTTP tunnel request (it starts with "GET ").
+        /// </summary>
+        private void Serve(TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            byte[] start = new byte[4];
+            int length = 0;
+            try
+            {
+                do
+                {
+                    int read = stream.Read(start, length, start.Length - length);
+                    if (read == 0)
+                    {
+                        client.Close();
+                        return;
+                    }
+                    length += read;
+                }
+                while (length < start.Length && System.Text.Encoding.ASCII.GetString(start, 0, length) == "GET ".Substring(0, length));
+            }
+            catch (System.IO.IOException)
+            {
+                client.Close();
+                return;
+            }
+            if (System.Text.Encoding.ASCII.GetString(start, 0, length) == "GET ")
+            {
+                Tunnel(client, stream);
+                return;
+            }
+            Connection connection = new Connection(this, client, Ams);
+            lock (connections)
+            {
+                connections.Add(connection);
+            }
+            connection.Receive(start, length);
+            connection.Read();
         }
 
         public int Port
@@ -50,12 +97,10 @@ namespace BriroVio.ContentGatewayServer
                 {
                     while (true)
                     {
-                        Connection connection = new Connection(this, listener.AcceptTcpClient());
-                        lock (connections)
-                        {
-                            connections.Add(connection);
-                        }
-                        connection.Start();
+                        TcpClient client = listener.AcceptTcpClient();
+                        Thread serve = new Thread(() => Serve(client));
+                        serve.IsBackground = true;
+                        serve.Start();
                     }
                 }
                 catch (SocketException)
@@ -110,6 +155,13 @@ namespace BriroVio.ContentGatewayServer
         public void Command(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 2 && words[0] == "drop")
+            {
+                foreach (Connection connection in Connections().Where(c => c.UserId == words[1]))
+                {
+                    connection.Close();
+                }
+            }
             if (words.Length >= 3 && words[0] == "news")
             {
                 PublishNews(words);
@@ -164,16 +216,21 @@ namespace BriroVio.ContentGatewayServer
         {
             private readonly GatewayServer server;
             private readonly TcpClient client;
-            private readonly NetworkStream stream;
-            private readonly BMSProtocol protocol;
+            private readonly System.IO.Stream stream;
+            private readonly IEncodingProtocol protocol;
+            private readonly List<HeapMessage> messages = new List<HeapMessage>();
             internal string UserId;
 
-            internal Connection(GatewayServer server, TcpClient client)
+            /// <summary>
+            /// A connection whose messages are read from and written to the client's socket; an
+            /// HTTP tunnel reads them from the tunnel's upstream requests instead.
+            /// </summary>
+            internal Connection(GatewayServer server, TcpClient client, bool ams)
             {
                 this.server = server;
                 this.client = client;
                 stream = client.GetStream();
-                protocol = new BMSProtocol(this);
+                protocol = ams ? (IEncodingProtocol)new AMSProtocol(this) : new BMSProtocol(this);
                 protocol.Initialize(new ProtocolParams { IncomingCompression = "", OutgoingCompression = "" });
             }
 
@@ -182,35 +239,35 @@ namespace BriroVio.ContentGatewayServer
                 set { client.NoDelay = value != 0; }
             }
 
-            internal void Start()
-            {
-                Thread reader = new Thread(Read);
-                reader.IsBackground = true;
-                reader.Start();
-            }
-
-            private void Read()
+            internal void Read()
             {
                 byte[] buffer = new byte[8192];
-                List<HeapMessage> messages = new List<HeapMessage>();
                 try
                 {
                     int read;
                     while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        protocol.OnRxBuffer(buffer, read);
-                        messages.Clear();
-                        protocol.GetProcessedMessages(messages);
-                        foreach (HeapMessage message in messages)
-                        {
-                            Dispatch(message);
-                        }
+                        Receive(buffer, read);
                     }
                 }
                 catch (Exception exception) when (exception is System.IO.IOException || exception is ObjectDisposedException || exception is MiddlewareException)
                 {
                 }
                 Close();
+            }
+
+            internal void Receive(byte[] buffer, int length)
+            {
+                lock (messages)
+                {
+                    protocol.OnRxBuffer(buffer, length);
+                    messages.Clear();
+                    protocol.GetProcessedMessages(messages);
+                    foreach (HeapMessage message in messages)
+                    {
+                        Dispatch(message);
+                    }
+                }
             }
 
             internal void Send(HeapMessage message)

@@ -15,6 +15,7 @@ using BriroVio.Middleware.FieldTypes;
 using BriroVio.Middleware.System;
 using Xunit;
 using DateTime = BriroVio.Middleware.FieldTypes.DateTime;
+using SystemDateTime = System.DateTime;
 
 namespace BriroVio.Tests
 {
@@ -70,6 +71,11 @@ namespace BriroVio.Tests
             client.Disconnect();
             application.PostDiesToThreads();
             application.WaitForThreadsToExit();
+            SystemDateTime end = SystemDateTime.Now.AddSeconds(10);
+            while (gateway.Server.Connections().Count > 0 && SystemDateTime.Now < end)
+            {
+                Thread.Sleep(20);
+            }
         }
 
         private static string Headline(FieldData fieldData)

@@ -98,6 +98,12 @@ namespace BriroVio.Tests
             client.Disconnect();
             application.PostDiesToThreads();
             application.WaitForThreadsToExit();
+            // The next test logs on as the same user once the gateway has seen this one go.
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (gateway.Server.Connections().Count > 0 && DateTime.Now < end)
+            {
+                Thread.Sleep(20);
+            }
         }
 
         private ConnectParameters Parameters(string userId, string password)
