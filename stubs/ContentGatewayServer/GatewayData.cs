@@ -35,6 +35,7 @@ namespace BriroVio.ContentGatewayServer
                         break;
                     case "record":
                         data.Update(int.Parse(words[1]), words[2], words, 3);
+                        data.All("record").Add(words);
                         break;
                     default:
                         data.All(words[0]).Add(words);
@@ -63,8 +64,8 @@ namespace BriroVio.ContentGatewayServer
         }
 
         /// <summary>
-        /// Sets fields of a record (creating it) from words "id=value" from index on; a word
-        /// without '=' continues the value before it. Returns the fields that were set.
+        /// Sets fields of a record (creating it) from words "id=value" from index on. Returns the
+        /// fields that were set.
         /// </summary>
         public SortedDictionary<int, IFieldType> Update(int table, string symbol, string[] words, int index)
         {
@@ -78,6 +79,19 @@ namespace BriroVio.ContentGatewayServer
             {
                 records[symbol] = record = new SortedDictionary<int, IFieldType>();
             }
+            SortedDictionary<int, IFieldType> changed = new SortedDictionary<int, IFieldType>();
+            foreach (KeyValuePair<int, string> value in Values(words, index))
+            {
+                changed[value.Key] = record[value.Key] = ParseField(value.Key, value.Value);
+            }
+            return changed;
+        }
+
+        /// <summary>
+        /// The "id=value" words from index on; a word without '=' continues the value before it.
+        /// </summary>
+        public static List<KeyValuePair<int, string>> Values(string[] words, int index)
+        {
             List<KeyValuePair<int, string>> values = new List<KeyValuePair<int, string>>();
             for (int i = index; i < words.Length; i++)
             {
@@ -92,12 +106,7 @@ namespace BriroVio.ContentGatewayServer
                     values[values.Count - 1] = new KeyValuePair<int, string>(last.Key, last.Value + " " + words[i]);
                 }
             }
-            SortedDictionary<int, IFieldType> changed = new SortedDictionary<int, IFieldType>();
-            foreach (KeyValuePair<int, string> value in values)
-            {
-                changed[value.Key] = record[value.Key] = ParseField(value.Key, value.Value);
-            }
-            return changed;
+            return values;
         }
 
         public static IFieldType ParseField(int fieldId, string text)

@@ -112,7 +112,7 @@ namespace BriroVio.ContentGatewayServer
                         server.Report("token " + UserId + " answered");
                         break;
                     default:
-                        if (isRequest && !Query(message, validator))
+                        if (isRequest && !TableRequest(message, validator) && !Query(message, validator))
                         {
                             Reply(message, null, StatusCode.StatusCodeNotSupported);
                         }
@@ -127,9 +127,16 @@ namespace BriroVio.ContentGatewayServer
                 validator.ValidateByteCopy();
                 string serviceId = validator.ValidateString();
                 validator.ValidateBytes(16);
+                string[] spec = server.Data.All("spec").FirstOrDefault(t => t[2] == serviceId);
+                if (spec != null)
+                {
+                    OpenTable(message, spec);
+                    return;
+                }
                 if (validator.ValidateUnsignedBinaryIntegralByte() != LogonRequest_ClientLogonVersion)
                 {
-                    Reply(message, null, StatusCode.StatusCodeNotSupported);
+                    // An open-table request whose service id names no table.
+                    Reply(message, null, StatusCode.StatusCodeInvalidServiceID);
                     return;
                 }
                 validator.ValidateBytes(2); // protocol and time-series versions

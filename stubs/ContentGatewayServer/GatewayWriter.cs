@@ -82,7 +82,7 @@ namespace BriroVio.ContentGatewayServer
         {
             messageBuilder.AppendByte(BriroVio.Middleware.Database.TableSpecification.Version, Endian.EndianLittle);
             messageBuilder.AppendString(name);
-            messageBuilder.AppendUInt(0, Endian.EndianLittle); // unmanaged
+            messageBuilder.AppendUInt(1, Endian.EndianLittle); // managed: the field list lays out the record
             messageBuilder.AppendUInt(0, Endian.EndianLittle); // properties
             messageBuilder.AppendUInt((uint)fields.Count, Endian.EndianLittle);
             long offset = 0;

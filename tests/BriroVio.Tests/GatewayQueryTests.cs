@@ -189,8 +189,8 @@ namespace BriroVio.Tests
 
             TableSpecification specification = new TableSpecification();
             Assert.Equal(StatusCode.StatusCodeSuccess, ContentGatewayClient.MetaData.GetTableSpecification(client, 0, 1, specification));
-            Assert.Equal("Bid BidSize Name", string.Join(" ", specification.FieldSpecificationList.Select(f => f.name)));
-            Assert.Equal(DatabaseFieldType.TypeUnsignedIntegral, specification.FieldSpecificationList[1].type);
+            Assert.Equal("Symbol Name Trade", string.Join(" ", specification.FieldSpecificationList.Select(f => f.name)));
+            Assert.Equal(DatabaseFieldType.TypeTextString, specification.FieldSpecificationList[1].type);
 
             ContentGatewayClient.MetaData.ResetLoadExchangeInfoMap(client);
             Assert.Equal("America/New_York", ContentGatewayClient.MetaData.GetExchangeTimeZone(client, "NYSE"));

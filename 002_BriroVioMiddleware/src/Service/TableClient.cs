@@ -221,7 +221,7 @@ namespace BriroVio.Middleware.Service
 				// Later requests are sent to the address that answered the login, not to the
 				// original destination.
 				serviceHandle.CircuitAddress = new BriroVio.Middleware.System.Address(response.SourceEndPointId, response.SourcePortId);
-				state = StateEnum.StateOpen;
+				ProcessConnect(openTableResponse);
 				OnConnect();
 			}
 			else
