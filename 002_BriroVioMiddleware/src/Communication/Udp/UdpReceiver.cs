@@ -275,6 +275,8 @@ namespace BriroVio.Middleware.Communication.Udp
 			this.clientAddress = clientAddress;
 			this.application = application;
 			this.input = input;
+			// Datagrams and timer messages for the client address come to this receiver.
+			application.ManagedEndPoint.SetComponent(this, clientAddress.PortId);
 			interfaceAddress = settings.interfaceAddress;
 
 			stats.Reset();
