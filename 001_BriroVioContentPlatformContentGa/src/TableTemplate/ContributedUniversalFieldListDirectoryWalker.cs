@@ -32,7 +32,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
 			// The extension test compares lengths. For "a.xml", the length is 5 and the last dot
 			// is at 1, so 5 - 1 equals ".xml".Length, which is 4. The global list is skipped so it
 			// is not loaded a second time.
-			if ((basicFileName.EndsWith(@"\UniversalFieldList.xml")) /* Skip the global universal field list */     ||
+			if ((basicFileName.EndsWith(global::System.IO.Path.DirectorySeparatorChar + "UniversalFieldList.xml")) /* Skip the global universal field list */     ||
 				(-1 == extensionPosition)                                                                            ||   /* No extension */
 				(".xml".Length != basicFileName.Length - extensionPosition)                                      ||   /* Not an .xml file */
 				(!basicFileName.EndsWith(".xml")) )                                                                       /* Too weak of a check */

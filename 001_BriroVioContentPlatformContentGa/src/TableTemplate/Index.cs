@@ -5,6 +5,7 @@ using BriroVio.ContentPlatform.ContentGatewayApi.Common;
 using BriroVio.Middleware;
 using BriroVio.Middleware.BrivaTec;
 using BriroVio.Middleware.Misc;
+using IndexType = BriroVio.Middleware.Database.IndexSpecification.TypeEnum;
 
 namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
 {

@@ -238,8 +238,11 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
 
                 // Check the doctype to make sure it is for a table template import(Issue # 23147)
                 var reader = new XmlTextReader(xmlFileName);
+                // The DTD named in the DOCTYPE is read from beside the file.
+                reader.XmlResolver = new XmlUrlResolver();
                 var settings = new XmlReaderSettings();
                 settings.ValidationType = ValidationType.DTD;
+                settings.DtdProcessing = DtdProcessing.Parse;
                 settings.ValidationEventHandler += validationEventHandler;
                 XmlReader val = XmlReader.Create(reader, settings);
 
@@ -463,8 +466,11 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
 
                 // Check the doctype to make sure it is for a table template import(Issue # 23147)
                 var reader = new XmlTextReader(xmlFileName);
+                // The DTD named in the DOCTYPE is read from beside the file.
+                reader.XmlResolver = new XmlUrlResolver();
                 var settings = new XmlReaderSettings();
                 settings.ValidationType = ValidationType.DTD;
+                settings.DtdProcessing = DtdProcessing.Parse;
                 settings.ValidationEventHandler += validationEventHandler;
                 XmlReader val = XmlReader.Create(reader, settings);
 

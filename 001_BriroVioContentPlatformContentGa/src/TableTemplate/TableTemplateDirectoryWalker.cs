@@ -33,7 +33,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
 			int extensionPosition = basicFileName.LastIndexOf('.');
 			// Same extension filter as the contributed field list walker. The global universal
 			// field list is skipped.
-			if ((basicFileName.EndsWith(@"\UniversalFieldList.xml")) /* Skip the global universal field list */     ||
+			if ((basicFileName.EndsWith(global::System.IO.Path.DirectorySeparatorChar + "UniversalFieldList.xml")) /* Skip the global universal field list */     ||
 				(-1 == extensionPosition)                                                                            ||   /* No extension */
 				(".xml".Length != basicFileName.Length - extensionPosition)                                      ||   /* Not an .xml file */
 				(!basicFileName.EndsWith(".xml")) )                                                                       /* Too weak of a check */

@@ -24,7 +24,7 @@ namespace BriroVio.Middleware.FileSystem
 			//
 			if(directoryPath.Length == 0)
 			{
-				directoryPath += ".\\";
+				directoryPath += "." + Path.DirectorySeparatorChar;
 			}
 			else
 			{
@@ -32,9 +32,10 @@ namespace BriroVio.Middleware.FileSystem
 				{
 					case ':':
 					case '\\':
+					case '/':
 					break;
 				default:
-					directoryPath = directoryPath + '\\';
+					directoryPath = directoryPath + Path.DirectorySeparatorChar;
 					break;
 				}
 			}
