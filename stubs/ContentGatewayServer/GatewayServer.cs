@@ -98,7 +98,19 @@ namespace BriroVio.ContentGatewayServer
                     while (true)
                     {
                         TcpClient client = listener.AcceptTcpClient();
-                        Thread serve = new Thread(() => Serve(client));
+                        Thread serve = new Thread(() =>
+                        {
+                            try
+                            {
+                                Serve(client);
+                            }
+                            catch (Exception exception)
+                            {
+                                // A connection that fails ends alone; the stand-in goes on.
+                                Report("connection ended: " + exception.Message);
+                                client.Close();
+                            }
+                        });
                         serve.IsBackground = true;
                         serve.Start();
                     }

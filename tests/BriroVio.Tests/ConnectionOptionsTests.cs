@@ -162,6 +162,14 @@ namespace BriroVio.Tests
             Assert.Equal("break", random.Events.Take());
             AssertLoggedOnSoon(random);
             Assert.Equal(Url(second), randomPolicy.CurrentUrl);
+
+            Client randomAfterFailure = NewClient();
+            ConnectParameters replacing = Parameters(Url(second), "demo");
+            replacing.LogonFlags = ConnectParameters.LogonFlagDisconnectExisting;
+            randomAfterFailure.ReconnectPolicy = new ReconnectPolicyFindRandomAlternative(Services(Url(second)), replacing, 0, 100);
+            randomAfterFailure.Connect(Parameters("bms://127.0.0.1:" + FreePort() + "/ContentGateway", "demo"), 0);
+            Assert.StartsWith("failed", randomAfterFailure.Events.Take());
+            AssertLoggedOnSoon(randomAfterFailure);
         }
 
         [Fact]
