@@ -115,11 +115,9 @@ namespace BriroVio.ContentGatewayServer
                         serve.Start();
                     }
                 }
-                catch (SocketException)
+                catch (Exception exception) when (exception is SocketException || exception is ObjectDisposedException || exception is InvalidOperationException)
                 {
-                }
-                catch (ObjectDisposedException)
-                {
+                    // the listener was stopped
                 }
             });
             accept.IsBackground = true;
