@@ -45,11 +45,7 @@ namespace BriroVio.Tests
 
         private static int FreePort()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            return GatewayFixture.FreePort();
         }
 
         private static ConnectParameters Parameters(string url, string user = "user")

@@ -15,7 +15,6 @@ using BriroVio.Middleware.FieldTypes;
 using BriroVio.Middleware.System;
 using Xunit;
 using DateTime = BriroVio.Middleware.FieldTypes.DateTime;
-using SystemDateTime = System.DateTime;
 
 namespace BriroVio.Tests
 {
@@ -71,11 +70,7 @@ namespace BriroVio.Tests
             client.Disconnect();
             application.PostDiesToThreads();
             application.WaitForThreadsToExit();
-            SystemDateTime end = SystemDateTime.Now.AddSeconds(10);
-            while (gateway.Server.Connections().Count > 0 && SystemDateTime.Now < end)
-            {
-                Thread.Sleep(20);
-            }
+            gateway.WaitForNoConnections();
         }
 
         private static string Headline(FieldData fieldData)

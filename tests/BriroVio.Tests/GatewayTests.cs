@@ -42,6 +42,28 @@ namespace BriroVio.Tests
         {
             Server.Stop();
         }
+
+        /// <summary>
+        /// Waits until the gateway has seen every client go, so that the next test may log on as
+        /// the same user.
+        /// </summary>
+        public void WaitForNoConnections()
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (Server.Connections().Count > 0 && DateTime.Now < end)
+            {
+                Thread.Sleep(20);
+            }
+        }
+
+        public static int FreePort()
+        {
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
     }
 
     /// <summary>
@@ -98,12 +120,7 @@ namespace BriroVio.Tests
             client.Disconnect();
             application.PostDiesToThreads();
             application.WaitForThreadsToExit();
-            // The next test logs on as the same user once the gateway has seen this one go.
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (gateway.Server.Connections().Count > 0 && DateTime.Now < end)
-            {
-                Thread.Sleep(20);
-            }
+            gateway.WaitForNoConnections();
         }
 
         private ConnectParameters Parameters(string userId, string password)

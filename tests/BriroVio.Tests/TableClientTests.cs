@@ -133,10 +133,7 @@ namespace BriroVio.Tests
         [Fact]
         public void RetriesAFailedOpen()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = GatewayFixture.FreePort();
             Client client = NewClient(false);
             client.OpenService(Handle("Equities", port), 0);
             WaitFor(client.Events, "failed");
