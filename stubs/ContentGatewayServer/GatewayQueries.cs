@@ -178,15 +178,14 @@ namespace BriroVio.ContentGatewayServer
                             break;
                         case MessageTypes.GatewayRequestGetTableSpecification:
                             validator.ValidateByteCopy();
-                            string[] spec = server.Data.All("spec").FirstOrDefault(s => int.Parse(s[1]) == validator.ValidateUnsignedBinaryIntegralShort());
+                            int tableNumber = validator.ValidateUnsignedBinaryIntegralShort();
+                            string[] spec = server.Data.All("spec").FirstOrDefault(s => int.Parse(s[1]) == tableNumber);
                             if (spec == null)
                             {
                                 status = StatusCode.StatusCodeInvalidTable;
                                 break;
                             }
-                            GatewayWriter.WriteTableSpecification(body, spec[2], spec.Skip(3).Select(f => f.Split(':')).Select(f => new FieldSpecification(
-                                int.Parse(f[0]), UniversalFieldHelper.g_universalFieldHelperList[int.Parse(f[0])].Name,
-                                (DatabaseFieldType)EnumDescription.GetValueByDescription(typeof(DatabaseFieldType), f[1]), int.Parse(f[2]))).ToList());
+                            GatewayWriter.WriteTableSpecification(body, spec[2], Fields(spec));
                             break;
                         case MessageTypes.GatewayRequestGetPermissionInfo:
                             for (int level = 0; level < 2; level++)
