@@ -227,6 +227,20 @@ namespace BriroVio.Tests
             }
         }
 
+        /// <summary>
+        /// The CONNECT requests to the gateway that tinyproxy has logged, once it has logged the
+        /// number expected (its log is read as it comes) or a few seconds have passed.
+        /// </summary>
+        private static int Connects(ConcurrentQueue<string> log, GatewayServer gateway, int expected)
+        {
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (log.Count(line => line.Contains("CONNECT 127.0.0.1:" + gateway.Port)) < expected && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+            }
+            return log.Count(line => line.Contains("CONNECT 127.0.0.1:" + gateway.Port));
+        }
+
         [Fact]
         public void ConnectionsThroughProxies()
         {
@@ -242,7 +256,7 @@ namespace BriroVio.Tests
             Client client = NewClient();
             Assert.Equal(StatusCode.Normal, client.Connect(parameters, 10000));
             Assert.Equal("SYM1", Equal(client, "SYM1"));
-            Assert.Contains(log, line => line.Contains("CONNECT 127.0.0.1:" + gateway.Port));
+            Assert.Equal(1, Connects(log, gateway, 1));
             client.Disconnect();
 
             IWebProxy systemProxy = WebRequest.DefaultWebProxy;
@@ -254,9 +268,9 @@ namespace BriroVio.Tests
                 parameters.ProxyConnectionParameters.ProxyUser = "proxyuser";
                 parameters.ProxyConnectionParameters.ProxyPassword = "proxypass";
                 Client automatic = NewClient();
-                int connects = log.Count(line => line.Contains("CONNECT 127.0.0.1:" + gateway.Port));
+                int connects = Connects(log, gateway, 1);
                 Assert.Equal(StatusCode.Normal, automatic.Connect(parameters, 10000));
-                Assert.Equal(connects + 1, log.Count(line => line.Contains("CONNECT 127.0.0.1:" + gateway.Port)));
+                Assert.Equal(connects + 1, Connects(log, gateway, connects + 1));
             }
             finally
             {
