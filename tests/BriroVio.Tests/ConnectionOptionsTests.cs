@@ -118,8 +118,16 @@ namespace BriroVio.Tests
             Assert.Equal("break", client.Events.Take());
             AssertLoggedOnSoon(client);
             Assert.Equal("SYM1", Equal(client, "SYM1"));
+            Assert.Equal("connect", client.Events.Take());
 
-            int port = FreePort();
+            int port = gateway.Port;
+            gateway.Stop();
+            Assert.Equal("break", client.Events.Take());
+            Assert.Equal("failed " + StatusCode.UsernameInUse, client.Events.Take());
+            Gateway(port);
+            AssertLoggedOnSoon(client);
+
+            port = FreePort();
             Client later = NewClient();
             later.ReconnectPolicy = new ReconnectPolicyRetry(Parameters("bms://127.0.0.1:" + port + "/ContentGateway"), 0, 300);
             later.OnFailed = () => Gateway(port);
@@ -195,6 +203,13 @@ namespace BriroVio.Tests
             Client client = NewClient();
             Assert.Equal(StatusCode.Normal, client.Connect(Parameters(Url(gateway, "bmst2")), 10000));
             Assert.Equal("SYM3", Equal(client, "SYM3"));
+            client.Disconnect();
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (gateway.Connections().Count > 0 && DateTime.Now < end)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Equal(StatusCode.Normal, NewClient().Connect(Parameters(Url(gateway, "bmst2")), 10000));
         }
 
         /// <summary>
@@ -270,6 +285,12 @@ namespace BriroVio.Tests
                 Client automatic = NewClient();
                 int connects = Connects(log, gateway, 1);
                 Assert.Equal(StatusCode.Normal, automatic.Connect(parameters, 10000));
+                Assert.Equal(connects + 1, Connects(log, gateway, connects + 1));
+
+                WebRequest.DefaultWebProxy = systemProxy;
+                parameters = Parameters(Url(gateway), "demo");
+                parameters.ProxyConnectionParameters.ProxyAutoConfigure = ProxyAutoConfigure.ProxyAutoConfigureFromIE;
+                Assert.Equal(StatusCode.Normal, NewClient().Connect(parameters, 10000));
                 Assert.Equal(connects + 1, Connects(log, gateway, connects + 1));
             }
             finally

@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using BriroVio.Middleware;
+using BriroVio.Middleware.Application;
 using BriroVio.Middleware.BrivaTec;
 using BriroVio.Middleware.Compressors;
 using BriroVio.Middleware.FieldTypes;
@@ -33,6 +34,20 @@ namespace BriroVio.Tests
             }
         }
 
+        private class Slow : ComponentAdapter
+        {
+            public readonly ManualResetEvent Started = new ManualResetEvent(false);
+            public volatile bool Ended;
+
+            public override StatusCode OnMessage(HeapMessage message)
+            {
+                Started.Set();
+                Thread.Sleep(1000);
+                Ended = true;
+                return StatusCode.StatusCodeSuccess;
+            }
+        }
+
         [Fact]
         public void EndPointAnswersSyncRequest()
         {
@@ -43,6 +58,14 @@ namespace BriroVio.Tests
             Assert.Equal(5, response.MessageType);
             Assert.Equal(new byte[] { 1, 2, 3 }, response.Message);
             server.Terminate();
+
+            TalraLin application = new TalraLin(new Settings());
+            Slow slow = new Slow();
+            RalmeLio.Instance.CreateManagedEndPoint(slow, true, application.ApplicationId).EndPoint.PostMessage(new HeapMessage());
+            Assert.True(slow.Started.WaitOne(5000));
+            application.PostDiesToThreads();
+            application.WaitForThreadsToExit();
+            Assert.True(slow.Ended);
         }
 
         [Theory]

@@ -86,9 +86,10 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Reconnects
         private void Connect(ContentGatewayClient client)
         {
             // The parameters are read at connect time, so the policy's latest choice of server is
-            // used.
+            // used. A zero timeout reports the outcome through the callbacks, so a failed
+            // reconnect reaches OnConnectFailed and may be retried.
             ConnectParameters reconnectParams = reconnectPolicy.ReconnectParameters;
-            client.Connect(reconnectParams);
+            client.Connect(reconnectParams, 0);
         }
     }
 }

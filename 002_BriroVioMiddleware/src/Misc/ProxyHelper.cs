@@ -19,14 +19,15 @@ namespace BriroVio.Middleware.Misc
             // Asks the system default proxy which proxy it would use for an http URL built from
             // this host and port.
             IWebProxy systemProxy = WebRequest.DefaultWebProxy;
-            Uri innerUri = systemProxy.GetProxy(new Uri("http://" + url.Location + ":" + url.Port));
+            Uri target = new Uri("http://" + url.Location + ":" + url.Port);
+            Uri innerUri = systemProxy.GetProxy(target) ?? target;
             
             proxyHost = innerUri.Host;
             proxyPort = innerUri.Port;
             
-            // GetProxy returns the destination itself when the proxy is bypassed, so true means a
-            // separate proxy is to be used. This relies on the host and port text matching
-            // exactly.
+            // GetProxy returns the destination itself, or null, when the proxy is bypassed, so
+            // true means a separate proxy is to be used. This relies on the host and port text
+            // matching exactly.
             return !(url.Location == innerUri.Host && url.Port == innerUri.Port);           
         }      
     }

@@ -26,6 +26,11 @@ namespace BriroVio.Middleware.System
         private IDictionary<int, ManagedEndPoint> managedEndPointMap = new Dictionary<int, ManagedEndPoint>();
 
         /// <summary>
+        /// End points that PostDiesToThreads terminated, kept until WaitForThreadsToExit joins them
+        /// </summary>
+        private List<ManagedEndPoint> terminatedEndPoints = new List<ManagedEndPoint>();
+
+        /// <summary>
         ///  EndpointId -> EndPoint
         /// </summary>
         private IDictionary<int, EndPoint> endPointMap = new Dictionary<int, EndPoint>();
@@ -204,6 +209,10 @@ namespace BriroVio.Middleware.System
             {
                 if (managedEndPoint.ApplicationId == applicationId)
                 {
+                    lock (managedEndPointMap)
+                    {
+                        terminatedEndPoints.Add(managedEndPoint);
+                    }
                     managedEndPoint.Terminate();
                 }
             }
@@ -214,10 +223,12 @@ namespace BriroVio.Middleware.System
         /// </summary>
         public void WaitForThreadsToExit(int applicationId)
         {
-            IList<ManagedEndPoint> alive;
+            List<ManagedEndPoint> alive;
             lock (managedEndPointMap)
             {
                 alive = new List<ManagedEndPoint>(managedEndPointMap.Values);
+                alive.AddRange(terminatedEndPoints);
+                terminatedEndPoints.RemoveAll(managedEndPoint => managedEndPoint.ApplicationId == applicationId);
             }
             foreach (ManagedEndPoint managedEndPoint in alive)
             {

@@ -138,8 +138,8 @@ namespace BriroVio.Middleware.Communication.Ip
 				{
 					readConnection.Timeout = 30000;
 				}
-				HttpWebResponse webResponse = (HttpWebResponse) readConnection.GetResponse();
-				readConnectionInputStream = webResponse.GetResponseStream();
+				readConnectionResponse = (HttpWebResponse) readConnection.GetResponse();
+				readConnectionInputStream = readConnectionResponse.GetResponseStream();
 				ReadWriteIPAddress();
 			}
 			catch (Exception e)
@@ -290,8 +290,8 @@ namespace BriroVio.Middleware.Communication.Ip
 		{
 			terminateRequested = true;
 
-			// close read connection to terminate read thread. We have to close
-			// connection as we cannot close an io stream while it is blocked :-(
+			// close the read connection and its response, which ends the read thread's
+			// blocked read.
 			CloseReadConnection();
 		}
 
@@ -305,6 +305,10 @@ namespace BriroVio.Middleware.Communication.Ip
 				if (readConnection != null)
 				{
 					readConnection.Abort();
+				}
+				if (readConnectionResponse != null)
+				{
+					readConnectionResponse.Close();
 				}
 			}
 			catch (Exception)
@@ -494,6 +498,7 @@ namespace BriroVio.Middleware.Communication.Ip
 		private ICommunicationComponentCallback callback = null;
 		private volatile bool terminateRequested = false;
 		private HttpWebRequest readConnection = null;
+		private HttpWebResponse readConnectionResponse = null;
 		private Stream readConnectionInputStream = null;
 		private IWebProxy proxy = null;
 		private readonly string clientUuid;
