@@ -274,6 +274,10 @@ namespace BriroVio.Middleware.Service
 			OpenTableRequest openTableRequest = new OpenTableRequest();
 			OpenTableResponse response = new OpenTableResponse();
 
+			// Stored before the request is posted, so that a fast reply to an open without waiting
+			// finds it; the break and retry handlers reuse this handle.
+			this.serviceHandle = serviceHandle;
+
 			//Errors indicated here get returned as an exception.
 			BriroVio.Middleware.StatusCode statusCode = BriroVio.Middleware.Service.ServiceApi.OpenService(application, this, serviceHandle, timeoutPeriod, openTableRequest, response);
 
@@ -289,10 +293,6 @@ namespace BriroVio.Middleware.Service
 			{
 				ProcessConnect(response);
 			}
-
-			// Stored only after a successful request; the break and retry handlers reuse this
-			// handle.
-			this.serviceHandle = serviceHandle;
 		}
 
 		private void ProcessConnect(OpenTableResponse openTableResponse)
