@@ -392,6 +392,32 @@ namespace BriroVio.ContentGatewayServer
             }
 
             /// <summary>
+            /// The rows combined into bars of the requested series type: calendar weeks or months
+            /// of days, or that many minutes; a last column counts the rows of each bar.
+            /// </summary>
+            private static IEnumerable<string[]> Bars(IEnumerable<string[]> rows, TimeSeriesRequestParameters request)
+            {
+                int minutes = request.SeriesType == SeriesTypeEnum.IntradaySeriesType_5_Minute ? 5
+                    : request.SeriesType == SeriesTypeEnum.IntradaySeriesTypeSpecifiedMinute ? request.SpecifiedInterval : 1;
+                Func<System.DateTime, System.DateTime> start = time => time.Date.AddMinutes(Math.Floor(time.TimeOfDay.TotalMinutes / minutes) * minutes);
+                if (request.SeriesType == SeriesTypeEnum.HistorySeriesTypeWeekly)
+                {
+                    start = time => time.Date.AddDays(-(((int)time.DayOfWeek + 6) % 7));
+                }
+                if (request.SeriesType == SeriesTypeEnum.HistorySeriesTypeMonthly)
+                {
+                    start = time => new System.DateTime(time.Year, time.Month, 1);
+                }
+                Func<string, decimal> value = text => decimal.Parse(text, CultureInfo.InvariantCulture);
+                return rows.GroupBy(row => start(Time(row[3]))).Select(bar => bar.First().Take(5).Concat(new[] {
+                    bar.Max(row => value(row[5])).ToString(CultureInfo.InvariantCulture),
+                    bar.Min(row => value(row[6])).ToString(CultureInfo.InvariantCulture),
+                    bar.Last()[7],
+                    bar.Sum(row => value(row[8])).ToString(CultureInfo.InvariantCulture),
+                    bar.Count().ToString(CultureInfo.InvariantCulture) }).ToArray()).ToList();
+            }
+
+            /// <summary>
             /// One page of bars, ticks or intraday bars, from where the cookie says the last page
             /// stopped; Pending while more remain.
             /// </summary>
@@ -413,6 +439,10 @@ namespace BriroVio.ContentGatewayServer
                 string keyword = type <= MessageTypes.GatewayRequestGetNextHistory ? "history" : type <= MessageTypes.GatewayRequestGetNextIntraday ? "intraday" : "tick";
                 IEnumerable<string[]> series = server.Data.All(keyword).Where(b => int.Parse(b[1]) == request.SymbolId.TableNumber && b[2] == request.SymbolId.Symbol)
                     .OrderBy(b => Time(b[3]));
+                if (keyword != "tick")
+                {
+                    series = Bars(series, request);
+                }
                 for (int i = 0; i < request.PeriodList.Count; i++)
                 {
                     Period period = request.PeriodList[i];
@@ -465,7 +495,7 @@ namespace BriroVio.ContentGatewayServer
                         {
                             price.Serialize(writer, Rational.GetMaxSerializedLength(8));
                         }
-                        writer.AppendUInt(1); // tick count
+                        writer.AppendUInt(uint.Parse(bar[9])); // tick count
                         writer.AppendByte(0); // flag
                     }
                     else
@@ -508,11 +538,13 @@ namespace BriroVio.ContentGatewayServer
                 body.AppendUInt((uint)all.Count(s => s.Value.Feed));
                 lock (newsSubscriptions)
                 {
-                    body.AppendUShort((ushort)newsSubscriptions.Count);
-                    foreach (KeyValuePair<uint, NewsQuery> news in newsSubscriptions)
+                    // One entry a query, with the number of subscriptions to it.
+                    List<IGrouping<string, NewsQuery>> queries = newsSubscriptions.Values.GroupBy(query => query.Query).ToList();
+                    body.AppendUShort((ushort)queries.Count);
+                    foreach (IGrouping<string, NewsQuery> query in queries)
                     {
-                        body.AppendString(news.Value.Query);
-                        body.AppendUInt(news.Key);
+                        body.AppendString(query.Key);
+                        body.AppendUInt((uint)query.Count());
                     }
                 }
             }

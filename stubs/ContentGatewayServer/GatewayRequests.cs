@@ -88,6 +88,10 @@ namespace BriroVio.ContentGatewayServer
                         {
                             subscriptions.Clear();
                         }
+                        lock (newsSubscriptions)
+                        {
+                            newsSubscriptions.Clear();
+                        }
                         break;
                     case -MessageTypes.GatewayMessageUnsubscribeCookieList:
                         for (uint count = validator.ValidateUnsignedBinaryIntegralInt(); count > 0; count--)
@@ -96,6 +100,10 @@ namespace BriroVio.ContentGatewayServer
                             lock (subscriptions)
                             {
                                 subscriptions.Remove(cookie);
+                            }
+                            lock (newsSubscriptions)
+                            {
+                                newsSubscriptions.Remove(cookie);
                             }
                         }
                         break;

@@ -98,9 +98,22 @@ namespace BriroVio.Tests
             Assert.Equal("Symbol One buys Symbol Two", Headline(newsUpdate.NewsStory.FieldData));
             Assert.Equal(response.SubscriptionCookie, newsUpdate.SubscriptionCookieList.Single());
 
+            NewsResponseParameters again = new NewsResponseParameters();
+            Assert.Equal(StatusCode.Normal, ContentGatewayClient.NewsStories.SendRequest(client, request, again));
+            SubscriptionInfo info = new SubscriptionInfo();
+            Assert.Equal(StatusCode.Normal, client.GetSubscriptionInfo(255, info));
+            Assert.Equal(2, info.NewsSubscriptionMap.Single(query => query.Key == "symbol one").Value);
+            Assert.Equal(StatusCode.Normal, client.Unsubscribe(response.SubscriptionCookie));
+            Assert.Equal(StatusCode.Normal, client.UnsubscribeAll());
+            Assert.Equal(StatusCode.Normal, client.GetSubscriptionInfo(255, info));
+            Assert.Empty(info.NewsSubscriptionMap);
+            gateway.Server.Command("news SYM1 Symbol One buys Symbol Three");
+
             Assert.Equal(StatusCode.Normal, ContentGatewayClient.NewsStories.PostRequest(client, new RequestId(5), new NewsRequestParameters { Query = "plant", NumberOfRecords = 5 }));
             NewsResponseParameters posted = new NewsResponseParameters();
-            Assert.Equal(StatusCode.Normal, ContentGatewayClient.NewsStories.Deserialize(client, client.Next<HeapMessage>(), posted));
+            HeapMessage next = client.Next<HeapMessage>();
+            Assert.NotEqual(NewsUpdate.MessageType, next.MessageType);
+            Assert.Equal(StatusCode.Normal, ContentGatewayClient.NewsStories.Deserialize(client, next, posted));
             Assert.Equal("SYM2", posted.StoryList.Single().Symbol);
         }
 
@@ -142,6 +155,13 @@ namespace BriroVio.Tests
             Assert.Equal(StatusCode.Success, ContentGatewayClient.History.SendGetNextRequest(client, cookie, history));
             Assert.Equal(new[] { "101.50", "100.00", "98.25", "98.75" }, history.FieldSetList.Select(b => b.ClosePrice.ToString()));
             Assert.Equal(new Date(2024, 1, 8), history.FieldSetList[3].Date);
+
+            request = Series("SYM1");
+            request.SeriesType = SeriesTypeEnum.HistorySeriesTypeWeekly;
+            history = new GetHistory.ResponseParameters();
+            Assert.Equal(StatusCode.Success, ContentGatewayClient.History.SendGetFirstRequest(client, request, new TimeSeriesCookie(), history));
+            Assert.Equal(new[] { "2024-01-02 99.00 102.00 98.00 98.25 46000", "2024-01-08 98.25 99.00 97.50 98.75 11000" }, history.FieldSetList.Select(b =>
+                b.Date.Year + "-" + b.Date.Month.ToString("00") + "-" + b.Date.Day.ToString("00") + " " + b.OpenPrice + " " + b.HighPrice + " " + b.LowPrice + " " + b.ClosePrice + " " + b.TotalVolume));
 
             request = Series("SYM1");
             request.PeriodList.Add(new Period { PeriodType = PeriodTypeEnum.PeriodTypeDataPointCount, Count = 2 });
