@@ -204,11 +204,7 @@ namespace BriroVio.Tests
             Assert.Equal(StatusCode.Normal, client.Connect(Parameters(Url(gateway, "bmst2")), 10000));
             Assert.Equal("SYM3", Equal(client, "SYM3"));
             client.Disconnect();
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (gateway.Connections().Count > 0 && DateTime.Now < end)
-            {
-                Thread.Sleep(50);
-            }
+            GatewayFixture.WaitForNoConnections(gateway);
             Assert.Equal(StatusCode.Normal, NewClient().Connect(Parameters(Url(gateway, "bmst2")), 10000));
         }
 

@@ -49,8 +49,13 @@ namespace BriroVio.Tests
         /// </summary>
         public void WaitForNoConnections()
         {
+            WaitForNoConnections(Server);
+        }
+
+        public static void WaitForNoConnections(GatewayServer server)
+        {
             DateTime end = DateTime.Now.AddSeconds(10);
-            while (Server.Connections().Count > 0 && DateTime.Now < end)
+            while (server.Connections().Count > 0 && DateTime.Now < end)
             {
                 Thread.Sleep(20);
             }
