@@ -73,13 +73,17 @@ namespace BriroVio.Tests
             return messages;
         }
 
-        private UdpTransmitter Transmitter(string url, int protocolVersion)
+        private UdpTransmitter Transmitter(string url, int protocolVersion, bool bind = true)
         {
             Dictionary<string, string> properties = new Dictionary<string, string>
             {
-                { "Feed.Tx.ServiceAccessPoint", url }, { "Feed.Tx.BindAddress", "127.0.0.1" }, { "Feed.Tx.ProtocolVersion", protocolVersion.ToString() },
+                { "Feed.Tx.ServiceAccessPoint", url }, { "Feed.Tx.ProtocolVersion", protocolVersion.ToString() },
                 { "Feed.Tx.Retransmission.MaxDatagramQueueSize", "64" }, { "Feed.Tx.HeartbeatInterval", "0" }
             };
+            if (bind)
+            {
+                properties["Feed.Tx.BindAddress"] = "127.0.0.1";
+            }
             UdpTransmitter transmitter = new UdpTransmitter(Application(), UdpTransmitter.Settings.Initialize(properties, "Feed", "Tx"));
             cleanups.Insert(0, transmitter.Shutdown);
             return transmitter;
@@ -106,13 +110,16 @@ namespace BriroVio.Tests
             return received;
         }
 
+        /// <summary>
+        /// Version 1 leaves BindAddress out, so its transmitter binds on the default.
+        /// </summary>
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
         public void DatagramsArriveWholeAndInOrder(int protocolVersion)
         {
             Messages messages = Receiver(ShippedLocations, "Prices");
-            UdpTransmitter transmitter = Transmitter("sbd://239.255.1.1:18100?mtu=1472", protocolVersion);
+            UdpTransmitter transmitter = Transmitter("sbd://239.255.1.1:18100?mtu=1472", protocolVersion, protocolVersion == 0);
             Send(transmitter, "SYM1 100.25", "SYM2 20.10", "SYM3 5.05");
             Assert.Equal(new[] { "SYM1 100.25", "SYM2 20.10", "SYM3 5.05" }, Take(messages, 3));
         }

@@ -12,7 +12,7 @@ namespace BriroVio.Middleware.Communication.Udp
 			this.callback = callback;
 
 			// create interface socket
-			IPEndPoint interfaceEndPoint = new IPEndPoint(IPAddress.Parse(bindAddress), port);
+			IPEndPoint interfaceEndPoint = new IPEndPoint(bindAddress == "" ? IPAddress.Any : IPAddress.Parse(bindAddress), port);
 			this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
 			// set the socket
