@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace BriroVio.ContentPlatform.ContentGatewayApi
 {
@@ -6,8 +7,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
     {
         internal static DateTime GetBuildTime()
         {
-            // DateTime.Parse uses the current culture when reading this text.
-            return DateTime.Parse( "Dec 07 2010 11:19:49" );
+            // DateTime.Parse uses the invariant culture when reading this text.
+            return DateTime.Parse( "Dec 07 2010 11:19:49", CultureInfo.InvariantCulture );
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace BriroVio.Middleware
 {
@@ -6,7 +7,7 @@ namespace BriroVio.Middleware
     {
         public static DateTime GetBuildTime()
         {
-            return DateTime.Parse("Dec 07 2010 11:19:21");
+            return DateTime.Parse("Dec 07 2010 11:19:21", CultureInfo.InvariantCulture);
         }
     }
 }
