@@ -449,6 +449,14 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
                 fieldData = cachedField.fieldType;
                 fieldData.DeserializeLengthAndBody(messageValidator);
             }
+            else
+            {
+                // A field without data cannot stay defined
+                if (fieldStatus == FieldStatuses.Defined)
+                {
+                    fieldStatus = FieldStatuses.Initialized;
+                }
+            }
 
             cachedField.field.FieldStatus = fieldStatus;
             cachedField.field.Rules = rules;
