@@ -18,14 +18,14 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
         }
 
         internal static void Deserialize(MessageValidator messageValidator, IList<long> list, bool shouldClearContainer) {
-            // The count is checked to be in 0 to 0xffff, and so is each cookie below.
+            // The count is checked to be in 0 to 0xffff; each cookie below may use the full 32 bits.
             long numberOfSubscriptionCookies = messageValidator.ValidateUnsignedBinaryIntegralInt(0, 0xffff, Endian.Big);
             // When not cleared, the read cookies are appended after the existing ones.
             if (shouldClearContainer) {
                 list.Clear();
             }
             for (int i = 0; i < numberOfSubscriptionCookies; i++) {
-                long subscriptionCookie = messageValidator.ValidateUnsignedBinaryIntegralInt(0, 0xffff, Endian.Big);
+                long subscriptionCookie = messageValidator.ValidateUnsignedBinaryIntegralInt(0, uint.MaxValue, Endian.Big);
                 list.Add( subscriptionCookie );
             }
         }
