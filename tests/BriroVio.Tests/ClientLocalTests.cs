@@ -103,6 +103,9 @@ namespace BriroVio.Tests
             Assert.True(pattern.IsMatch("SYM1", 0));
             Assert.True(pattern.IsMatch("SY1", 0));
             Assert.False(pattern.IsMatch("SYM2", 0));
+            SymbolPattern literal = new SymbolPattern();
+            literal.Initialize(@"SY\*1");
+            Assert.True(literal.IsMatch("SY*1", 0));
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     {
       if(isPattern == false)
       {
-        return str == patternString;
+        return str == parts[0].Str;
       }
 
       int strLen = str.Length;
