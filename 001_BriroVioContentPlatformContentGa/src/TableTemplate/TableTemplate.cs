@@ -247,7 +247,10 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
                 XmlReader val = XmlReader.Create(reader, settings);
 
                 var document = new XmlDocument();
-                document.Load(val);
+                using (reader)
+                {
+                    document.Load(val);
+                }
 
                 // Validation problems do not throw during the load. They are raised here as a
                 // single FailedPrerequisite.
@@ -419,7 +422,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
             // Check the doctype to make sure it is for a table template import(Issue # 23147)
             try
             {
-                using (FileStream fro = new FileStream(xmlFileName, FileMode.Open))
+                using (FileStream fro = new FileStream(xmlFileName, FileMode.Open, FileAccess.Read))
                 {
                     using(var sr = new StreamReader(fro, Encoding.ASCII))
                     {
@@ -475,7 +478,10 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
                 XmlReader val = XmlReader.Create(reader, settings);
 
                 var document = new XmlDocument();
-                document.Load(val);
+                using (reader)
+                {
+                    document.Load(val);
+                }
 
                 if (errors.Length != 0)
                 {
