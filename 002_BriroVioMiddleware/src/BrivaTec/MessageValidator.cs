@@ -857,6 +857,7 @@ namespace BriroVio.Middleware.BrivaTec
                     result = CopySignedBinaryIntegralLong(message, offset, endian);
                     break;
                 default:
+                    result = CopySignedBinaryIntegral(message, offset, size, endian);
                     break;
             }
 
@@ -895,14 +896,14 @@ namespace BriroVio.Middleware.BrivaTec
         public string ValidateString(ref int savedOffset, ref int stringLength)
         {
             // Check if we're past the end of the message (unable to get length indicator)
-            if ((offset + 2) > length)
+            if (((offset - initialOffset) + 2) > length)
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
 
             // Get string length 
             ushort lengthIndicatorSize = CopyUnsignedBinaryIntegralShort(message, offset, Endian.EndianLittle);
 
             // Check if we're past the end of the message
-            if ((offset + 2 + lengthIndicatorSize) > length)
+            if (((offset - initialOffset) + 2 + lengthIndicatorSize) > length)
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
                         
             // Create a string
@@ -933,14 +934,14 @@ namespace BriroVio.Middleware.BrivaTec
         public string ValidateString()
         {
             // Check if we're past the end of the message (unable to get length indicator)
-            if ((offset + 2) > length)
+            if (((offset - initialOffset) + 2) > length)
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
 
             // Get string length 
             ushort lengthIndicatorSize = CopyUnsignedBinaryIntegralShort(message, offset, Endian.EndianLittle);
 
             // Check if we're past the end of the message
-            if ((offset + 2 + lengthIndicatorSize) > length)
+            if (((offset - initialOffset) + 2 + lengthIndicatorSize) > length)
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
             
             // Create a string
@@ -964,14 +965,14 @@ namespace BriroVio.Middleware.BrivaTec
         public void ValidateString(StringBuilder sb)
         {
             // Check if we're past the end of the message (unable to get length indicator)
-            if ((offset + 2) > length)
+            if (((offset - initialOffset) + 2) > length)
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
 
             // Get string length 
             ushort lengthIndicatorSize = CopyUnsignedBinaryIntegralShort(message, offset, Endian.EndianLittle);
 
             // Check if we're past the end of the message
-            if ((offset + 2 + lengthIndicatorSize) > length)
+            if (((offset - initialOffset) + 2 + lengthIndicatorSize) > length)
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
 
             // The builder is cleared only after both bounds checks pass, so a message that is too
