@@ -250,9 +250,10 @@ namespace BriroVio.Middleware.Communication.Ip
             }
             String result = Encoding.UTF8.GetString(b, 0, i);
 
-            // Accepts any status line containing "200 connection established", matched without
-            // regard to case; anything else throws.
-            if (result.ToLower().IndexOf("200 connection established") == -1)
+            // Accepts any status line whose status code is 2xx, whatever the reason phrase;
+            // anything else throws.
+            String[] statusParts = result.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (statusParts.Length < 2 || statusParts[1].Length != 3 || statusParts[1][0] != '2')
             {
                 throw new Exception("Unable to tunnel through "
                                    + tunnelHost + ":" + tunnelPort
