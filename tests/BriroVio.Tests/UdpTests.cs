@@ -249,6 +249,13 @@ namespace BriroVio.Tests
             Send(transmitter, "D");
             Assert.Equal(new[] { "D" }, Take(messages, 1));
             Assert.Equal(1, receiver.UdpReceiverStats.processingErrors);
+
+            // A datagram too far past a hole resyncs the receiver, after the cached datagrams.
+            Messages resynced = Receiver(Locations("Resync", "sbd://239.255.4.4:18403?mtu=1472"), "Resync",
+                new Dictionary<string, string> { { "Feed.PricesUdpReceiver.MaxDatagramQueueSize", "4" }, { "Feed.PricesUdpReceiver.InitialRerequestTimeout", "10000" } });
+            Relay(new IPEndPoint(IPAddress.Parse("239.255.4.3"), 18402), new IPEndPoint(IPAddress.Parse("239.255.4.4"), 18403), n => n == 1 || (n > 2 && n < 9));
+            Send(Transmitter("sbd://239.255.4.3:18402?mtu=1472", 1), "A", "B", "C", "D", "E", "F", "G", "H", "I", "J");
+            Assert.Equal(new[] { "A", "C", "J" }, Take(resynced, 3));
         }
     }
 }

@@ -844,9 +844,9 @@ namespace BriroVio.Middleware.Communication.Udp
 		{
 			try
 			{
-				messageValidator.Initialize(data, length);
-				ProcessHeader(messageValidator, headerFields);
-				ProcessBody(messageValidator, headerFields);
+				cachedMessageValidator.Initialize(data, length);
+				ProcessHeader(cachedMessageValidator, cachedHeaderFields);
+				ProcessBody(cachedMessageValidator, cachedHeaderFields);
 			}
 			catch (MiddlewareException middlewareException)
 			{
@@ -1174,6 +1174,8 @@ namespace BriroVio.Middleware.Communication.Udp
 
 		private MessageValidator messageValidator = new MessageValidator();
 		private HeaderFields headerFields = new HeaderFields();
+		private MessageValidator cachedMessageValidator = new MessageValidator();
+		private HeaderFields cachedHeaderFields = new HeaderFields();
 		private IList<SbdRetransmitRequest.SequenceNumberRange> sequenceNumberRangeList = new List<SbdRetransmitRequest.SequenceNumberRange>();
 		private MessageBuilder retransmitMessageBuilder = new MessageBuilder();
 
