@@ -209,6 +209,7 @@ namespace BriroVio.Middleware.Communication.Udp
       private long firstMessageInDatagramTime;
 
       internal bool socketOpen;
+      private bool hasTransmittedDatagram;
       private StatusCode lastStatusCode;
 
       private MessageValidator messageValidatorRetransmitRequest = new MessageValidator();
@@ -265,7 +266,7 @@ namespace BriroVio.Middleware.Communication.Udp
       {
         int result;
 
-        if (messageBuilder.Length >= udpTransmitter.settings.flushByteThreshold)
+        if (messageBuilder.Length >= flushByteThreshold)
         {
           result = 0;
         }
@@ -376,12 +377,12 @@ namespace BriroVio.Middleware.Communication.Udp
         {
           CreateSocket();
           StartRead();
+          socketOpen = true;
         }
         catch (MiddlewareException e)
         {
           LoggerHelper.TraceError(String.Format("Failed to open socket, {0}", e.StatusCode));
         }
-        socketOpen = true;
 
         txBufferSize = udpTransmitter.maximumTransmissionUnitSize;
         txBuffer = new byte[0];
@@ -462,6 +463,7 @@ namespace BriroVio.Middleware.Communication.Udp
           {
             udpTransmitter.routerService.Send(0, messageBuilder.Message, messageBuilder.Length);
             udpTransmitter.stats.numberOfTransmittedDatagrams++;
+            hasTransmittedDatagram = true;
           }
           catch (MiddlewareException e)
           {
@@ -570,7 +572,7 @@ namespace BriroVio.Middleware.Communication.Udp
         if (messageBuilder.Length > 0)
         {
           int accumulatedDatagramSize = messageBuilder.Length + Constants.MessageHeaderSize + messageSize;
-          if (accumulatedDatagramSize > udpTransmitter.settings.flushByteThreshold)
+          if (accumulatedDatagramSize > flushByteThreshold)
           {
             Flush(currentTime);
           }
@@ -618,7 +620,7 @@ namespace BriroVio.Middleware.Communication.Udp
           }
         }
 
-        if (messageBuilder.Length >= udpTransmitter.settings.flushByteThreshold)
+        if (messageBuilder.Length >= flushByteThreshold)
         {
           Flush(currentTime);
         }
@@ -668,7 +670,7 @@ namespace BriroVio.Middleware.Communication.Udp
         if (messageBuilder.Length > 0)
         {
           int accumulatedDatagramSize = messageBuilder.Length + Constants.MessageHeaderSize + messageSize;
-          if (accumulatedDatagramSize > udpTransmitter.settings.flushByteThreshold)
+          if (accumulatedDatagramSize > flushByteThreshold)
           {
             Flush(currentTime);
           }
@@ -716,7 +718,7 @@ namespace BriroVio.Middleware.Communication.Udp
           }
         }
 
-        if (messageBuilder.Length >= udpTransmitter.settings.flushByteThreshold)
+        if (messageBuilder.Length >= flushByteThreshold)
         {
           Flush(currentTime);
         }
@@ -732,7 +734,7 @@ namespace BriroVio.Middleware.Communication.Udp
         byte firstByte = 0;
         firstByte = SbdProtocolDefinitions.SbdV1.Start.sourceMachine.Set(firstByte, udpTransmitter.settings.sourceMachineId);
 
-        if (udpTransmitter.stats.numberOfTransmittedDatagrams == 0)
+        if (!hasTransmittedDatagram)
         {
           firstByte = SbdProtocolDefinitions.SbdV1.Start.initialDatagram.Set(firstByte, 1);
         }
@@ -756,12 +758,12 @@ namespace BriroVio.Middleware.Communication.Udp
           {
             CreateSocket();
             StartRead();
+            socketOpen = true;
           }
           catch (MiddlewareException e)
           {
             LoggerHelper.TraceError(String.Format("Failed to open socket, {0}", e.StatusCode));
           }
-          socketOpen = true;
         }
       }
 
