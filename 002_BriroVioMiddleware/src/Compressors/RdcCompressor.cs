@@ -292,13 +292,14 @@ namespace BriroVio.Middleware.Compressors
                     if (sourceEndPlus1 - sourceIndex > 2)
                     {
                         // Hashes the next 3 bytes into a 12-bit key. A stale or empty slot (0) is
-                        // screened out by the offset limit and by the byte-by-byte comparison.
+                        // screened out by the input start, the offset limit and the byte-by-byte
+                        // comparison.
                         key = (ushort)(((((source[sourceIndex] & 15) << 8) | source[sourceIndex + 1]) ^ ((source[sourceIndex] >> 4) | (source[sourceIndex + 2] << 4))) & mask);
                         foundLocation = hashTable[key];
                         hashTable[key] = sourceIndex;
                         foundOffset = sourceIndex - foundLocation;
                         // 4098 is the largest distance the format can encode (4095 + 3).
-                        if (foundOffset <= 4098)
+                        if (foundOffset <= 4098 && foundLocation >= sourceOffset)
                         {
                             while (sourceIndex < sourceEndPlus1)
                             {
