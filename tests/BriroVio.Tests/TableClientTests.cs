@@ -112,6 +112,7 @@ namespace BriroVio.Tests
             Assert.Equal(StatusCode.StatusCodeSuccess, status);
             Assert.Equal("Symbol Two", record.GetFieldString(311));
             Assert.Equal("20.15", record.GetFieldString(12));
+            Assert.Equal("Other Compañía", Lookup(client, "OTHER", out status).GetFieldString(311));
         }
 
         [Fact]

@@ -199,9 +199,8 @@ namespace BriroVio.Middleware.Database
             {
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidFieldType);
             }
-            // value.Length counts UTF-16 chars, but UTF-8 bytes are what get copied. For non-ASCII
-            // text the stored length does not match the encoded byte count.
-            SetField(targetData, value, value.Length);
+            // The stored length is the UTF-8 byte count, which matches the bytes that get copied.
+            SetField(targetData, value, Encoding.UTF8.GetByteCount(value));
         }
 
         private void SetField(byte[] targetData, string field, int fieldLength)
