@@ -41,10 +41,15 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // The hash uses only the buffer capacity, so two equal values always hash alike, but
-            // many different values share one hash.
-            if (data != null)
-                return (data.Length);
+            // The hash uses only the first size bytes, so two equal values always hash alike
+            // whatever their buffer capacity; uninitialized values all hash to zero.
+            if (data != null && Initialized)
+            {
+                int hash = size;
+                for (int dataIndex = 0; dataIndex < size; ++dataIndex)
+                    hash = (hash * 31) + data[dataIndex];
+                return (hash);
+            }
             else
                 return (0);
         }
@@ -289,9 +294,10 @@ namespace BriroVio.Middleware.FieldTypes
                         UInt16 hexChar = messageValidator.ValidateAsciiHexadecimalShort(Endian.EndianLittle);
                         sb.Append((char)hexChar);
                     }
-                    // Chars are re-encoded as UTF-8, so a decoded value of 0x80 or more becomes
-                    // two bytes rather than one.
-                    byte[] target = Encoding.UTF8.GetBytes(sb.ToString());
+                    // Each char is stored back as one byte holding its decoded value.
+                    byte[] target = new byte[sb.Length];
+                    for (int charIndex = 0; charIndex < sb.Length; ++charIndex)
+                        target[charIndex] = (byte)sb[charIndex];
                     Set(target, 0, target.Length);
                     return;
                 }
@@ -327,6 +333,8 @@ namespace BriroVio.Middleware.FieldTypes
 
             int savedOffset = messageValidator.Offset;
             byte lengthFlag = (messageValidator.ValidateUnsignedBinaryIntegralByte(Endian.EndianBig));
+            // The length is kept in a local; this.size changes only when Set succeeds.
+            Int32 size;
 
             if (0 == (UnknownLengthBitmap.isMultiByteLength.GetUnshifted(lengthFlag)))
             {
