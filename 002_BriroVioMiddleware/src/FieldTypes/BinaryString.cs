@@ -84,11 +84,13 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Hash is the buffer capacity only; equal values always hash alike.
-            if (data != null)
-                return (data.Length);
-            else
+            // Hash is taken from the bytes in use only; equal values always hash alike.
+            if (!Initialized)
                 return (0);
+            int hash = 17;
+            for (int dataIndex = 0; dataIndex < size; ++dataIndex)
+                hash = unchecked(hash * 31 + data[dataIndex]);
+            return (hash);
         }
 
         /// <summary>
@@ -302,11 +304,13 @@ namespace BriroVio.Middleware.FieldTypes
                     while (!(messageValidator.IsEndOfMessage()))
                     {
                         // After the prefix, pairs of hex characters are read until the end; each
-                        // decoded value is appended as one char and later re-encoded as UTF-8.
+                        // decoded value is appended as one char and later stored as one byte.
                         UInt16 hexChar = messageValidator.ValidateAsciiHexadecimalShort(Endian.EndianLittle);
                         sb.Append((char)hexChar);
                     }
-                    byte[] target = Encoding.UTF8.GetBytes(sb.ToString());
+                    byte[] target = new byte[sb.Length];
+                    for (int targetIndex = 0; targetIndex < sb.Length; ++targetIndex)
+                        target[targetIndex] = (byte)sb[targetIndex];
                     Set(target, 0, target.Length);
                     return;
                 }
