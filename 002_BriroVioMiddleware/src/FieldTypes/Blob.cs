@@ -42,9 +42,9 @@ namespace BriroVio.Middleware.FieldTypes
 
 		public override int GetHashCode()
 		{
-			if (data != null)
+			if (Initialized)
 			{
-				return data.Length;
+				return size;
 			}
 		   	return 0;
 		}
