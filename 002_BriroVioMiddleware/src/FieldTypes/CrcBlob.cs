@@ -224,7 +224,7 @@ public class CrcBlob : BaseFieldType, IComparable<CrcBlob>, IComparable, IEquata
             
             Compress(dataDecompressed, sizeDecompressed, dataCompressed, allocatedSizeCompressed, ref sizeCompressed);
 
-            crcCompressed = CalculateCrc(dataCompressed, requiredCompressedBufferSize);
+            crcCompressed = CalculateCrc(dataCompressed, sizeCompressed);
         }
     }
 
