@@ -169,12 +169,11 @@ namespace BriroVio.Middleware.FieldTypes
         public void Set(int year, int month, int day)
         {
             // we need to preemptively toss bogus values to avoid exceptions when we look up the number of days in the given month
-            if (year > MaxYear || month < 1 || month > 12 || day > GetDaysInMonth(year, month))
+            if (year < 0 || year > MaxYear || month < 1 || month > 12 || day < 1 || day > GetDaysInMonth(year, month))
             {
                 // The month range check must come first, because GetDaysInMonth indexes the month
-                // table and would throw an index exception for a month outside 1..12. There is no
-                // lower bound on day or year here, so those are not range-checked in this
-                // overload.
+                // table and would throw an index exception for a month outside 1..12. Day and year
+                // are also checked against their lower bounds here.
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
             }
 
