@@ -151,6 +151,9 @@ namespace BriroVio.Tests
             price.Subtract(new Rational(3, Denominator.DenominatorHalf));
             price.Divide(new Rational(3));
             Assert.Equal(new Rational(50), price);
+            Rational large = new Rational(9200000000000000000, Denominator.Denominator4DP);
+            large.Add(new Rational(500000000000000, Denominator.Denominator2DP), false);
+            Assert.Equal(new Rational(925000000000000), large);
             Rational parsed = new Rational();
             parsed.FromString("-12.5");
             Assert.Equal(-12.5, parsed.Double, 6);

@@ -119,10 +119,18 @@ namespace BriroVio.Middleware.FieldTypes
         #region Equality Members
 
         /// <summary>
-        /// Returns a hash code for this Rational. Only the numerator is considered.
+        /// Returns a hash code for this Rational. Only the whole part of the value is considered.
         /// </summary>
         public override int GetHashCode() {
-            return (int)numerator;
+            if (!Initialized || Denominator.DenominatorUndefined == denominator || Denominator.DenominatorCabinet == denominator) {
+                return 0;
+            }
+            DenominatorType dt = denominatorTypeList[(int)denominator];
+            long whole = numerator;
+            if (dt.IsMultiplier()) {
+                return MultiplyNumerator(ref whole, dt.Multiplier) ? whole.GetHashCode() : 0;
+            }
+            return (whole / dt.Divisor).GetHashCode();
         }
 
         /// <summary>
@@ -1447,11 +1455,11 @@ namespace BriroVio.Middleware.FieldTypes
                 if (multiplier > 1) {
                     DivideNumerator(ref numerator, divisor);
                     try {
-                        // If multiplier has no matching multiplier row, the result stays on the
-                        // whole denominator.
+                        // If multiplier has no matching multiplier row, the result cannot be
+                        // represented.
                         deriveddenominator = GetDenominatorByMultiplier(multiplier);
                     } catch (MiddlewareException) {
-                        // keep DenominatorWhole
+                        throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
                     }
                 } else {
                     CompressNumeratorAndDivisor(ref numerator, ref divisor);
@@ -1739,11 +1747,12 @@ namespace BriroVio.Middleware.FieldTypes
                 while (true) {
                     // In best-effort mode both operands are coarsened one step at a time until the
                     // sum fits, losing low-order precision.
+                    Denominator previousDenominator = workingDenominator;
                     workingDenominator = GetLowerDenominator(workingDenominator);
-                    if (!ScaleNumerator(ref numerator, denominator, workingDenominator)) {
+                    if (!ScaleNumerator(ref numerator, previousDenominator, workingDenominator)) {
                         throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
                     }
-                    if (!ScaleNumerator(ref rhsNumerator, rhsDenominator, workingDenominator)) {
+                    if (!ScaleNumerator(ref rhsNumerator, previousDenominator, workingDenominator)) {
                         throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
                     }
                     try {
@@ -1893,11 +1902,12 @@ namespace BriroVio.Middleware.FieldTypes
                 // rescale both to result in loss of precision
                 workingDenominator = denominator;
                 while (true) {
+                    Denominator previousDenominator = workingDenominator;
                     workingDenominator = GetLowerDenominator(workingDenominator);
-                    if (!ScaleNumerator(ref numerator, denominator, workingDenominator)) {
+                    if (!ScaleNumerator(ref numerator, previousDenominator, workingDenominator)) {
                         throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
                     }
-                    if (!ScaleNumerator(ref rhsNumerator, rhsDenominator, workingDenominator)) {
+                    if (!ScaleNumerator(ref rhsNumerator, previousDenominator, workingDenominator)) {
                         throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
                     }
                     try {
