@@ -137,10 +137,17 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>Object hash code</returns>
         public override int GetHashCode()
         {
-            // Hashes only the buffer capacity, which is the same for all texts of up to 32 bytes.
-            // Equal texts can still have different capacities after Assign or growth, but both
-            // hashes only ever change with the buffer.
-            return data != null ? data.Length : 0;
+            // Hashes only the used bytes, so leftover buffer bytes and capacity do not matter.
+            if (!Initialized)
+            {
+                return 0;
+            }
+            int hash = 17;
+            for (int i = 0; i < size; i++)
+            {
+                hash = unchecked(hash * 31 + data[i]);
+            }
+            return hash;
         }
         /// <summary>
         /// Tests if the object equals the reference object.
@@ -344,12 +351,12 @@ namespace BriroVio.Middleware.FieldTypes
 
             int lengthStartOffset = messageValidator.Offset;
             byte serializedLength = messageValidator.ValidateUnsignedBinaryIntegralByte(Endian.EndianBig);
+            int size;
 
             if (UnknownLengthBitmap.isMultiByteLength.GetUnshifted(serializedLength) == 0)
             {
-                // this.size changes before validation finishes. If a later check throws, size may
-                // not match the buffer while isInitialized keeps its old value.
-                this.size = serializedLength;
+                // The length is kept in a local; this.size changes only when Set succeeds.
+                size = serializedLength;
             }
             else
             {
@@ -357,16 +364,16 @@ namespace BriroVio.Middleware.FieldTypes
                 if (UnknownLengthBitmap.isFourByteLength.GetUnshifted(serializedLength) == 0)
                 {
                     UInt16 extendedLength = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.EndianBig);
-                    this.size = (int)TwoByteLengthBitmap.length.GetShifted(extendedLength);
+                    size = (int)TwoByteLengthBitmap.length.GetShifted(extendedLength);
                 }
                 else
                 {
                     UInt32 longerLength = messageValidator.ValidateUnsignedBinaryIntegralInt(Endian.EndianBig);
-                    this.size = (int)FourByteLengthBitmap.length.GetShifted(longerLength);
+                    size = (int)FourByteLengthBitmap.length.GetShifted(longerLength);
                 }
             }
 
-            if (this.size == 0)
+            if (size == 0)
             {
                 throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
             }
