@@ -94,9 +94,17 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns> Object hash code </returns>
         public override int GetHashCode()
         {
-            // Uses the capacity as the hash; equal content always gives equal hashes only while
-            // both buffers are the same size.
-            return data != null ? data.Length : 0;
+            // Uses only the first size bytes, so equal content always gives equal hashes.
+            if (!Initialized || data == null)
+            {
+                return 0;
+            }
+            int hash = 17;
+            for (int i = 0; i < size; i++)
+            {
+                hash = unchecked(hash * 31 + data[i]);
+            }
+            return hash;
         }
         
         /// <summary>
