@@ -364,7 +364,7 @@ namespace BriroVio.Middleware.GenericMessage
             var result = new FieldTypes.DateTime();
             if (ContentType.ContentTypeUndefinedField != contentType)
             {
-                if ((byte)contentType < 14)
+                if (ContentType.ContentTypeDateTime == contentType)
                 {
                     result.DeserializeLengthAndBody(messageValidator);
                     return result;
