@@ -1338,6 +1338,10 @@ namespace BriroVio.Middleware.Protocols
                 int responseContextLength = RequestIdBitmap.ResponseContextLength.GetShifted(requestIdHeader);
                 responseContextLength += 1;
 
+                if (responseContextLength - 1 != BMSProtocol.RequestIdBitmap.ResponseContextLengthUseCachedValue &&
+                    headerRead < responseContextLength)
+                    return StatusCode.StatusCodeFailure;
+
                 switch (responseContextLength - 1)
                 {
                     case BMSProtocol.RequestIdBitmap.ResponseContextLength1Byte:
