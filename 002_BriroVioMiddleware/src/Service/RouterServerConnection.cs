@@ -88,9 +88,9 @@ namespace BriroVio.Middleware.Service
         {
             lock (circuits)
             {
-                // Only the first circuit added becomes firstCircuit. Later additions do not
-                // replace it.
-                if (circuits.Count == 0)
+                // Only the first circuit added becomes firstCircuit. Later additions at other
+                // addresses do not replace it.
+                if (circuits.Count == 0 || (firstCircuit != null && firstCircuit.circuitAddress.Equals(routerCircuit.circuitAddress)))
                 {
                     firstCircuit = routerCircuit;
                 }
@@ -150,7 +150,7 @@ namespace BriroVio.Middleware.Service
 
             // Heartbeat timers are disposed so they stop firing for circuits that are being
             // removed.
-            foreach (RouterCircuit circuit in circuits.Values)
+            foreach (RouterCircuit circuit in GetAllCircuits())
             {
                 if (circuit.heartbeatTimer != null)
                 {
@@ -177,7 +177,7 @@ namespace BriroVio.Middleware.Service
             bool clearCircuit = false;
 
             RouterCircuit circuitToTerminate=null;
-            foreach(RouterCircuit circuit in circuits.Values)
+            foreach(RouterCircuit circuit in GetAllCircuits())
             {
                 // When the connection is not connected, nothing matches, and the call falls
                 // through to a full Terminate.
@@ -207,7 +207,10 @@ namespace BriroVio.Middleware.Service
             // single circuit.
             if (clearCircuit)
             {
-                ClearCircuit(circuitToTerminate);
+                if (circuitToTerminate != null)
+                {
+                    ClearCircuit(circuitToTerminate);
+                }
             }
             else
             {
