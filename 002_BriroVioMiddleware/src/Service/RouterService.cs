@@ -31,12 +31,15 @@ namespace BriroVio.Middleware.Service
 			Address clientAddress,
 			int connectTimeout )
 		{
-			// Interlocked gives unique cookies across threads, but the dictionary write itself is
-			// not synchronized.
+			// Interlocked gives unique cookies across threads, and the dictionary write is
+			// guarded by a lock on the dictionary.
 			int cookie = Interlocked.Increment( ref connectionRequestsId );
 
-			connectionRequests[cookie] = new ConnectionRequest(
+			lock( connectionRequests )
+			{
+				connectionRequests[cookie] = new ConnectionRequest(
 					urlString, openServiceRequest, openServiceResponse, clientAddress, connectTimeout );
+			}
 
 			return cookie;
 		}
@@ -47,8 +50,11 @@ namespace BriroVio.Middleware.Service
 			ConnectionRequest connectionRequest;
 			// An unknown or reused cookie leaves connectionRequest null, and the next line then
 			// throws NullReferenceException outside the try block.
-			connectionRequests.TryGetValue( cookie, out connectionRequest );
-			connectionRequests.Remove( cookie );
+			lock( connectionRequests )
+			{
+				connectionRequests.TryGetValue( cookie, out connectionRequest );
+				connectionRequests.Remove( cookie );
+			}
 			string urlString = connectionRequest.urlString;
 			OpenServiceRequest openServiceRequest = connectionRequest.openServiceRequest;
 			
@@ -796,11 +802,11 @@ namespace BriroVio.Middleware.Service
 							// we need to inform the end point that is waiting for the login response.
 							destinationEndPoint = RalmeLio.Instance.GetEndPoint(
 								openServiceRequest.ReturnEndPointAddress);
-							// This return stops notifying all remaining circuits, not just the
-							// current one.
+							// This skips only the current circuit; the remaining circuits are
+							// still notified.
 							if( destinationEndPoint == null )
                             {
-								return;
+								continue;
                             }
 							// The address is set only when the return end point is the circuit's
 							// client. Otherwise the event goes out with no destination address.
@@ -908,11 +914,11 @@ namespace BriroVio.Middleware.Service
 			if( deque.Count == 0 )
 				return false;
 				
-			// Reject sequence numbers beyond the end of the queue
+			// Reject sequence numbers behind the head or beyond the end of the queue
 			int gap = SbdProtocolDefinitions.SbdV1.GetSequenceNumberGap(
 				headSequenceNumber, sequenceNumber );
 			
-			if( gap >= deque.Count )
+			if( gap < 0 || gap >= deque.Count )
 				return false;
 				
 			return true;
