@@ -202,7 +202,7 @@ namespace BriroVio.Tests
             byte[] data = Encoding.ASCII.GetBytes("hello");
             HeapMessage send = new IoHeapMessage(data, data.Length, new IPEndPoint(IPAddress.Parse("239.255.3.1"), 18300));
             send.MessageType = (int)BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.UdpMessageData;
-            send.SetDestinationAddress(sending.ManagedEndPoint.EndPoint.Id, 1);
+            send.SetSourceAddress(sending.ManagedEndPoint.EndPoint.Id, 1);
             sending.RouterService.EndPoint.PostMessage(send);
 
             HeapMessage message;

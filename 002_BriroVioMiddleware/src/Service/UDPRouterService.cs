@@ -202,7 +202,7 @@ namespace BriroVio.Middleware.Service
 
 						// The port id is used directly as an index; a port beyond the array length
 						// throws IndexOutOfRangeException.
-						ClientInfo clientInfo = clientInfos[message.DestinationPortId];
+						ClientInfo clientInfo = clientInfos[message.SourcePortId];
 						if (clientInfo != null && clientInfo.communicationComponent != null)
 						{
 							try
