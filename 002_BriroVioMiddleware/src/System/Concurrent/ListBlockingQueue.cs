@@ -144,8 +144,8 @@ namespace BriroVio.Middleware.System.Concurrent
 			lock(lockObject)
 			{
 				done = true;
-				// Only one waiting thread is woken; other waiters stay blocked.
-				Monitor.Pulse(lockObject);
+				// All waiting threads are woken.
+				Monitor.PulseAll(lockObject);
 			}
 		}
 	}
