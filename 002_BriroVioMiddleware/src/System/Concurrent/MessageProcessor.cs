@@ -136,6 +136,7 @@ namespace BriroVio.Middleware.System.Concurrent
 			// they are processed.
 			tempQueueSize += tempQueue.Count;
 
+			int processed = 0;
 			for (int i = 0; i < tempQueue.Count; i++)
 			{
 				// On suspend the remaining messages stay in tempQueue and run first after Resume.
@@ -159,16 +160,17 @@ namespace BriroVio.Middleware.System.Concurrent
 				//This is placed here in case an exception occurs in the middle.  At which point we don't want to 
 				//leave dangling messages.
 				tempQueue[i] = default(T);
+				processed = i + 1;
 			}
 							
 
 			// Compacts the unprocessed (non-null) messages to the front, keeping their order; a
-			// message that is null, or a value-type default, is dropped too.
+			// message that is null is dropped too.
 			int newPosition = 0;
 			for (int i = 0; i < tempQueue.Count; i++)
 			{
 				T message = tempQueue[i];
-				if (message != null)
+				if (i >= processed && message != null)
 				{
 					tempQueue[newPosition++] = message;
 				}
