@@ -135,11 +135,14 @@ namespace BriroVio.Middleware.System
 			// The new capacity is twice the needed size, e.g. Length 10 plus 6 more on capacity 12
 			// gives 32. Only the first Length bytes are carried over. The parameterless
 			// constructor allocates no array.
-			if (this.length + length > message.Length)
+			if (null == message || this.length + length > message.Length)
 			{
 				// double the size of the current data...
 				byte[] newbuffer = new byte[(this.length + length) * 2];
-				Array.Copy(message, 0, newbuffer, 0, this.length);
+				if (null != message)
+				{
+					Array.Copy(message, 0, newbuffer, 0, this.length);
+				}
 				message = newbuffer;
 			}
 
