@@ -191,7 +191,10 @@ namespace BriroVio.Middleware.System
 
         public void DisposeManagedEndPoint(ManagedEndPoint managedEndPoint, int applicationId)
         {
-            managedEndPointMap.Remove(managedEndPoint.EndPoint.Id);
+            lock (managedEndPointMap)
+            {
+                managedEndPointMap.Remove(managedEndPoint.EndPoint.Id);
+            }
         }
 
         /// <summary>
