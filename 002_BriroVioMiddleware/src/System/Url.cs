@@ -194,9 +194,12 @@ namespace BriroVio.Middleware.System
                 if (-1 != portPos)
                 {
                     location = myLocationPort.Substring(0, portPos);
-                    // int.Parse throws on a port that is empty or not numeric, for example
-                    // "host:". It does not return a status code.
-                    port = int.Parse(myLocationPort.Substring(portPos + 1));
+                    // A port that is empty or not numeric, for example "host:", gives the
+                    // invalid-format status code.
+                    if (!int.TryParse(myLocationPort.Substring(portPos + 1), out port))
+                    {
+                        return StatusCode.StatusCodeInvalidFormat;
+                    }
                 }
                 else
                 {
@@ -210,7 +213,10 @@ namespace BriroVio.Middleware.System
                 if (-1 != portPos)
                 {
                     location = myLocationPort.Substring(0, portPos);
-                    port = int.Parse(myLocationPort.Substring(portPos + 1));
+                    if (!int.TryParse(myLocationPort.Substring(portPos + 1), out port))
+                    {
+                        return StatusCode.StatusCodeInvalidFormat;
+                    }
                 }
                 else
                 {
