@@ -236,7 +236,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
                                                                     errors.Append(args.Message);
                                                                 }; 
 
-                // Check the doctype to make sure it is for a table template import(Issue # 23147)
+                // Check the doctype to make sure it is for a table template import
                 var reader = new XmlTextReader(xmlFileName);
                 // The DTD named in the DOCTYPE is read from beside the file.
                 reader.XmlResolver = new XmlUrlResolver();
@@ -419,7 +419,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
         /// </summary>
         public static bool IsTableTemplate(string xmlFileName)
         {
-            // Check the doctype to make sure it is for a table template import(Issue # 23147)
+            // Check the doctype to make sure it is for a table template import
             try
             {
                 using (FileStream fro = new FileStream(xmlFileName, FileMode.Open, FileAccess.Read))
@@ -467,7 +467,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TableTemplate
                                                                     errors.Append(args.Message);
                                                                 };
 
-                // Check the doctype to make sure it is for a table template import(Issue # 23147)
+                // Check the doctype to make sure it is for a table template import
                 var reader = new XmlTextReader(xmlFileName);
                 // The DTD named in the DOCTYPE is read from beside the file.
                 reader.XmlResolver = new XmlUrlResolver();
