@@ -158,7 +158,7 @@ namespace BriroVio.Middleware.Service
         /// <summary>
         /// Helper message to deserialize
         /// </summary>
-        private class Message1 : MessageBase
+        private class SystemFieldsMessage : MessageBase
         {
             /// <summary>
             /// Field ids 1..5 identify these fields on the wire within this map. They must stay
@@ -172,7 +172,7 @@ namespace BriroVio.Middleware.Service
             internal static readonly Field<DateTime> utcStartupDateTime;
             internal static readonly Field<uint> upTimeSeconds;
 
-            static Message1()
+            static SystemFieldsMessage()
             {
                 fieldsMap = new Dictionary<byte, IGenericField>();
 
@@ -193,11 +193,11 @@ namespace BriroVio.Middleware.Service
         /// <summary>
         /// Helper message to deserialize
         /// </summary>
-        private class Message2 : MessageBase
+        private class MachineFieldsMessage : MessageBase
         {
             /// <summary>
             /// Field ids 1..16 identify these fields on the wire within this map. Their numbering
-            /// is separate from Message1's.
+            /// is separate from SystemFieldsMessage's.
             /// </summary>
             public static IDictionary<byte, IGenericField> fieldsMap;
 
@@ -218,7 +218,7 @@ namespace BriroVio.Middleware.Service
             internal static readonly Field<string> middlewareDate;
             internal static readonly Field<string> boostVersion;
 
-            static Message2()
+            static MachineFieldsMessage()
             {
                 fieldsMap = new Dictionary<byte, IGenericField>();
 
@@ -263,46 +263,46 @@ namespace BriroVio.Middleware.Service
         /// </summary>
         public void DeserializeGeneric(MessageValidator messageValidator)
         {
-            // In the field-based format the Message2 fields are read before the Message1 fields,
-            // matching the order in SerializeGeneric.
+            // In the field-based format the MachineFieldsMessage fields are read before the
+            // SystemFieldsMessage fields, matching the order in SerializeGeneric.
             DeserializeGenericHelper(messageValidator);
 
             MessageStorage messageStorage = new MessageStorage();
-            messageStorage.Deserialize(messageValidator, Message1.fieldsMap);
+            messageStorage.Deserialize(messageValidator, SystemFieldsMessage.fieldsMap);
 
-            SystemName = messageStorage.Get(Message1.systemName);
-            SystemVersion = messageStorage.Get(Message1.systemVersion);
-            MemoryModel = messageStorage.Get(Message1.memoryModel);
-            UtcStartupDateTime = messageStorage.Get(Message1.utcStartupDateTime);
-            UpTimeSeconds = messageStorage.Get(Message1.upTimeSeconds);
+            SystemName = messageStorage.Get(SystemFieldsMessage.systemName);
+            SystemVersion = messageStorage.Get(SystemFieldsMessage.systemVersion);
+            MemoryModel = messageStorage.Get(SystemFieldsMessage.memoryModel);
+            UtcStartupDateTime = messageStorage.Get(SystemFieldsMessage.utcStartupDateTime);
+            UpTimeSeconds = messageStorage.Get(SystemFieldsMessage.upTimeSeconds);
         }
 
         private void DeserializeGenericHelper(MessageValidator messageValidator)
         {
             MessageStorage messageStorage = new MessageStorage();
-            messageStorage.Deserialize(messageValidator, Message2.fieldsMap);
+            messageStorage.Deserialize(messageValidator, MachineFieldsMessage.fieldsMap);
 
             // The unsigned wire values are cast to int. In the default unchecked context, values
             // above int.MaxValue become negative.
-            NumberOfProcessorThreads = (int)messageStorage.Get(Message2.numberOfProcessorThreads);
-            NumberOfProcessorCores = (int)messageStorage.Get(Message2.numberOfProcessorCores);
-            NumberOfProcessorPackages = (int)messageStorage.Get(Message2.numberOfProcessorPackages);
-            ProcessorInfoList = messageStorage.Get(Message2.processorInfoList);
-            L1CacheLineSize = messageStorage.Get(Message2.l1CacheLineSize);
+            NumberOfProcessorThreads = (int)messageStorage.Get(MachineFieldsMessage.numberOfProcessorThreads);
+            NumberOfProcessorCores = (int)messageStorage.Get(MachineFieldsMessage.numberOfProcessorCores);
+            NumberOfProcessorPackages = (int)messageStorage.Get(MachineFieldsMessage.numberOfProcessorPackages);
+            ProcessorInfoList = messageStorage.Get(MachineFieldsMessage.processorInfoList);
+            L1CacheLineSize = messageStorage.Get(MachineFieldsMessage.l1CacheLineSize);
             // ulong values above long.MaxValue become negative after this cast.
-            PhysicalMemory = (long)messageStorage.Get(Message2.physicalMemory);
-            FreeMemory = (long)messageStorage.Get(Message2.freeMemory);
-            OsName = messageStorage.Get(Message2.osName);
-            SchedulerInfo = messageStorage.Get(Message2.schedulerInfo);
-            ComputerName = messageStorage.Get(Message2.computerName);
-            WindowsDpcProcessorAffinityMask = (int)messageStorage.Get(Message2.windowsDpcProcessorAffinityMask);
+            PhysicalMemory = (long)messageStorage.Get(MachineFieldsMessage.physicalMemory);
+            FreeMemory = (long)messageStorage.Get(MachineFieldsMessage.freeMemory);
+            OsName = messageStorage.Get(MachineFieldsMessage.osName);
+            SchedulerInfo = messageStorage.Get(MachineFieldsMessage.schedulerInfo);
+            ComputerName = messageStorage.Get(MachineFieldsMessage.computerName);
+            WindowsDpcProcessorAffinityMask = (int)messageStorage.Get(MachineFieldsMessage.windowsDpcProcessorAffinityMask);
             // The integer is cast to PlatformType without a range check, so an undefined number is
             // kept as it is.
-            PlatformType = (PlatformType)messageStorage.Get(Message2.platformType);
-            MiddlewareVersionValue = messageStorage.Get(Message2.middlewareVersionValue);
-            MiddlewareVersion = messageStorage.Get(Message2.middlewareVersion);
-            MiddlewareDate = messageStorage.Get(Message2.middlewareDate);
-            BoostVersion = messageStorage.Get(Message2.boostVersion);
+            PlatformType = (PlatformType)messageStorage.Get(MachineFieldsMessage.platformType);
+            MiddlewareVersionValue = messageStorage.Get(MachineFieldsMessage.middlewareVersionValue);
+            MiddlewareVersion = messageStorage.Get(MachineFieldsMessage.middlewareVersion);
+            MiddlewareDate = messageStorage.Get(MachineFieldsMessage.middlewareDate);
+            BoostVersion = messageStorage.Get(MachineFieldsMessage.boostVersion);
         }
 
         # endregion
@@ -420,7 +420,7 @@ namespace BriroVio.Middleware.Service
         }
 
         /// <summary>
-        /// The Message2 fields are written before the Message1 fields, matching the order in
+        /// The MachineFieldsMessage fields are written before the SystemFieldsMessage fields, matching the order in
         /// DeserializeGeneric.
         /// </summary>
         public void SerializeGeneric(MessageBuilder messageBuilder)
@@ -428,32 +428,32 @@ namespace BriroVio.Middleware.Service
             SerializeGenericHelper(messageBuilder);
 
             MessageReference.Serialize(messageBuilder,
-                new Reference<string>(Message1.systemName, SystemName),
-                new Reference<string>(Message1.systemVersion, SystemVersion),
-                new Reference<int>(Message1.memoryModel, (int)MemoryModel),
-                new Reference<DateTime>(Message1.utcStartupDateTime, UtcStartupDateTime),
-                new Reference<uint>(Message1.upTimeSeconds, (uint)UpTimeSeconds));
+                new Reference<string>(SystemFieldsMessage.systemName, SystemName),
+                new Reference<string>(SystemFieldsMessage.systemVersion, SystemVersion),
+                new Reference<int>(SystemFieldsMessage.memoryModel, (int)MemoryModel),
+                new Reference<DateTime>(SystemFieldsMessage.utcStartupDateTime, UtcStartupDateTime),
+                new Reference<uint>(SystemFieldsMessage.upTimeSeconds, (uint)UpTimeSeconds));
         }
 
         private void SerializeGenericHelper(MessageBuilder messageBuilder)
         {
             MessageReference.Serialize(messageBuilder,
-                new Reference<uint>(Message2.numberOfProcessorThreads, (uint)NumberOfProcessorThreads),
-                new Reference<uint>(Message2.numberOfProcessorCores, (uint)NumberOfProcessorCores),
-                new Reference<uint>(Message2.numberOfProcessorPackages, (uint)NumberOfProcessorPackages),
-                new Reference<IList<string>>(Message2.processorInfoList, ProcessorInfoList),
-                new Reference<uint>(Message2.l1CacheLineSize, (uint)L1CacheLineSize),
-                new Reference<ulong>(Message2.physicalMemory, (ulong)PhysicalMemory),
-                new Reference<ulong>(Message2.freeMemory, (ulong)FreeMemory),
-                new Reference<string>(Message2.osName, OsName),
-                new Reference<string>(Message2.schedulerInfo, SchedulerInfo),
-                new Reference<string>(Message2.computerName, ComputerName),
-                new Reference<uint>(Message2.windowsDpcProcessorAffinityMask, (uint)WindowsDpcProcessorAffinityMask),
-                new Reference<int>(Message2.platformType, (int)PlatformType),
-                new Reference<uint>(Message2.middlewareVersionValue, (uint)MiddlewareVersionValue),
-                new Reference<string>(Message2.middlewareVersion, MiddlewareVersion),
-                new Reference<string>(Message2.middlewareDate, MiddlewareDate),
-                new Reference<string>(Message2.boostVersion, BoostVersion));
+                new Reference<uint>(MachineFieldsMessage.numberOfProcessorThreads, (uint)NumberOfProcessorThreads),
+                new Reference<uint>(MachineFieldsMessage.numberOfProcessorCores, (uint)NumberOfProcessorCores),
+                new Reference<uint>(MachineFieldsMessage.numberOfProcessorPackages, (uint)NumberOfProcessorPackages),
+                new Reference<IList<string>>(MachineFieldsMessage.processorInfoList, ProcessorInfoList),
+                new Reference<uint>(MachineFieldsMessage.l1CacheLineSize, (uint)L1CacheLineSize),
+                new Reference<ulong>(MachineFieldsMessage.physicalMemory, (ulong)PhysicalMemory),
+                new Reference<ulong>(MachineFieldsMessage.freeMemory, (ulong)FreeMemory),
+                new Reference<string>(MachineFieldsMessage.osName, OsName),
+                new Reference<string>(MachineFieldsMessage.schedulerInfo, SchedulerInfo),
+                new Reference<string>(MachineFieldsMessage.computerName, ComputerName),
+                new Reference<uint>(MachineFieldsMessage.windowsDpcProcessorAffinityMask, (uint)WindowsDpcProcessorAffinityMask),
+                new Reference<int>(MachineFieldsMessage.platformType, (int)PlatformType),
+                new Reference<uint>(MachineFieldsMessage.middlewareVersionValue, (uint)MiddlewareVersionValue),
+                new Reference<string>(MachineFieldsMessage.middlewareVersion, MiddlewareVersion),
+                new Reference<string>(MachineFieldsMessage.middlewareDate, MiddlewareDate),
+                new Reference<string>(MachineFieldsMessage.boostVersion, BoostVersion));
         }
 
         public void Serialize(MessageBuilder messageBuilder)
