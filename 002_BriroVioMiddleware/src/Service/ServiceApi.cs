@@ -207,11 +207,11 @@ namespace BriroVio.Middleware.Service
                     }
                     else
                     {
-                        // On a failed reply a type 1042 message from the client address is posted
+                        // On a failed reply a terminate request from the client address is posted
                         // to the router before the status is returned.
                         HeapMessage clientMessage = new HeapMessage();
                         clientMessage.SetSourceAddress(serviceHandle.ClientAddress.EndPointId, serviceHandle.ClientAddress.PortId);
-                        clientMessage.MessageType = 1042;
+                        clientMessage.MessageType = MiddlewareMessageTypes.RouterRequestTerminate;
                         application.RouterService.EndPoint.PostMessage(clientMessage);
                         return response.StatusCode;
                     }
