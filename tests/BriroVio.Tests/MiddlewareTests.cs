@@ -309,7 +309,7 @@ namespace BriroVio.Tests
             });
             echo.IsBackground = true;
             echo.Start();
-            string dll = Path.Combine(AppContext.BaseDirectory, "../../../../../002_BriroVioMiddleware/SocketTest/bin/Debug/net10.0/SocketTest.dll");
+            string dll = Path.Combine(AppContext.BaseDirectory, "../../../../../BriroVio.Middleware/SocketTest/bin/Debug/net10.0/SocketTest.dll");
             ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + dll + "\" 127.0.0.1 " + port) { RedirectStandardOutput = true };
             using (Process process = Process.Start(start))
             {

@@ -11,7 +11,7 @@ namespace BriroVio.Tests
 {
     public class TableTemplateTests : IDisposable
     {
-        private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, "../../../../../001_BriroVioContentPlatformContentGa/TableTemplates");
+        private static readonly string Shipped = Path.Combine(AppContext.BaseDirectory, "../../../../../BriroVio.ContentPlatform.ContentGatewayApi/TableTemplates");
         private readonly string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
         public TableTemplateTests()

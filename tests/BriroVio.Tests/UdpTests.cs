@@ -48,7 +48,7 @@ namespace BriroVio.Tests
             return application;
         }
 
-        private static readonly string ShippedLocations = Path.Combine(AppContext.BaseDirectory, "../../../../../002_BriroVioMiddleware/ServiceLocation.xml");
+        private static readonly string ShippedLocations = Path.Combine(AppContext.BaseDirectory, "../../../../../BriroVio.Middleware/ServiceLocation.xml");
 
         private UdpReceiver receiver;
 
