@@ -1356,7 +1356,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 				// A failed or timed-out request may already have set up an async subscription
 				// through an earlier PendingAsync block. Unsubscribing that cookie keeps the
 				// gateway from streaming updates for a call that has already returned an error.
-				if ((status != StatusCode.Normal) && ((long)UInt32.MaxValue != subscriptionCookie))
+				if ((status != StatusCode.Normal) && (UInt32.MaxValue != subscriptionCookie))
 				{
 					// Cancel pending async call
 					Unsubscribe(subscriptionCookie);
@@ -1460,7 +1460,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 					}
 				}
 
-				if ((status != StatusCode.Normal) && ((long)UInt32.MaxValue != subscriptionCookie))
+				if ((status != StatusCode.Normal) && (UInt32.MaxValue != subscriptionCookie))
 				{
 					// Cancel pending async call
 					Unsubscribe(subscriptionCookie);

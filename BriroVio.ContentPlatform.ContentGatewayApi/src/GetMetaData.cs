@@ -55,8 +55,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 
 			    // Only the first response message is read; a success status is taken to mean at
 			    // least one message was added to the list.
-			    HeapMessage responseMessage = (HeapMessage) messageList[0];
-			    MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, (int) contentGatewayClient.ProtocolVersion);
+			    HeapMessage responseMessage = messageList[0];
+			    MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, contentGatewayClient.ProtocolVersion);
 
 			    // Fills the caller's permissionInfo in place; a MiddlewareException thrown while
 			    // deserializing becomes the returned status.
@@ -100,7 +100,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
                 }
 
                 HeapMessage responseMessage = messageList[0];
-                MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, (int)client.ProtocolVersion);
+                MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, client.ProtocolVersion);
 
                 // Results are written into the caller's list rather than returned.
                 GetRelationshipInfoListResponse.Deserialize(responseMessageValidator, relationshipInfoList, true);
@@ -276,8 +276,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 					    return requestStatusCode;
 				    }
 
-				    HeapMessage responseMessage = (HeapMessage) messageList[0];
-                    MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, (int) client.ProtocolVersion);
+				    HeapMessage responseMessage = messageList[0];
+                    MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, client.ProtocolVersion);
 
 				    Dictionary<int, UniversalFieldHelper> loadedUniversalFieldHelperMap = new Dictionary<int, UniversalFieldHelper>();
 
@@ -351,8 +351,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
                     return requestStatusCode;
                 }
 
-                HeapMessage responseMessage = (HeapMessage)messageList[0];
-                MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, (int)client.ProtocolVersion);
+                HeapMessage responseMessage = messageList[0];
+                MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, client.ProtocolVersion);
 
                 GetTableInfoListResponse.Deserialize(responseMessageValidator, tableInfoList);
             }
@@ -391,8 +391,8 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
                     return requestStatusCode;
                 }
 
-                HeapMessage responseMessage = (HeapMessage)messageList[0];
-                MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, (int)client.ProtocolVersion);
+                HeapMessage responseMessage = messageList[0];
+                MessageValidator responseMessageValidator = new MessageValidator(responseMessage.Message, responseMessage.Length, client.ProtocolVersion);
 
                 GetTableSpecificationResponse.Deserialize(responseMessageValidator, tableSpecification);
             }

@@ -55,7 +55,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
             MessageBuilder messageBuilder = new MessageBuilder();
             // The message version must match the protocol version used for serialization and
             // validation below.
-            messageBuilder.SetMessageVersion((int)client.TimeSeriesProtocolVersion);
+            messageBuilder.SetMessageVersion(client.TimeSeriesProtocolVersion);
             try
             {
                 // The same serializer is used for the first request, with parameters, and the next
@@ -75,7 +75,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
                             // least one message on Success or Pending.
                             HeapMessage firstResponse = messageList[0];
 
-                            MessageValidator responseValidator = new MessageValidator(firstResponse.Message, firstResponse.Length, (int)client.TimeSeriesProtocolVersion);
+                            MessageValidator responseValidator = new MessageValidator(firstResponse.Message, firstResponse.Length, client.TimeSeriesProtocolVersion);
 
                             // Deserializing also updates the cookie, which later next requests
                             // rely on.
@@ -117,7 +117,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
             }
 
             MessageBuilder messageBuilder = new MessageBuilder();
-            messageBuilder.SetMessageVersion((int)client.TimeSeriesProtocolVersion);
+            messageBuilder.SetMessageVersion(client.TimeSeriesProtocolVersion);
             try
             {
                 GetNextHistoryRequest.Serialize(messageBuilder, client.TimeSeriesProtocolVersion, cookie);
@@ -133,7 +133,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
                         {
                             HeapMessage firstResponse = messageList[0];
 
-                            MessageValidator responseValidator = new MessageValidator(firstResponse.Message, firstResponse.Length, (int)client.TimeSeriesProtocolVersion);
+                            MessageValidator responseValidator = new MessageValidator(firstResponse.Message, firstResponse.Length, client.TimeSeriesProtocolVersion);
 
                             StatusCode deserializeStatusCode = client.DeserializeTimeSeriesResponse<TYPE_ITEM>(firstResponse, cookie, responseParameters);
                             if (deserializeStatusCode != StatusCode.Success)
@@ -166,7 +166,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
             }
 
             MessageBuilder messageBuilder = new MessageBuilder();
-            messageBuilder.SetMessageVersion((int)client.TimeSeriesProtocolVersion);
+            messageBuilder.SetMessageVersion(client.TimeSeriesProtocolVersion);
             try
             {
                 GetNextHistoryRequest.Serialize(messageBuilder, client.TimeSeriesProtocolVersion, requestParameters);
@@ -192,7 +192,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
             }
 
             MessageBuilder messageBuilder = new MessageBuilder();
-            messageBuilder.SetMessageVersion((int)client.TimeSeriesProtocolVersion);
+            messageBuilder.SetMessageVersion(client.TimeSeriesProtocolVersion);
             try
             {
                 GetNextHistoryRequest.Serialize(messageBuilder, client.TimeSeriesProtocolVersion, cookie);

@@ -89,7 +89,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 			// untagged list. The receiver reads the list in the layout that matches this message's
 			// version, so the two must agree. The builder is cast to MessageHandler to read
 			// MessageVersion, which means the call throws if a builder is not also a handler.
-			SymbolIdListSerializer.Serialize(messageBuilder, symbolIdList, ((BriroVio.Middleware.BrivaTec.MessageHandler)messageBuilder).MessageVersion <= 6);
+			SymbolIdListSerializer.Serialize(messageBuilder, symbolIdList, messageBuilder.MessageVersion <= 6);
 		}
 	}
 }

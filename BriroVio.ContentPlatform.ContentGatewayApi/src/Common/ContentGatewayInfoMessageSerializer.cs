@@ -41,7 +41,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
 			} 
 			else
 			{
-				contentGatewayInfo.Flags = (int)0;
+				contentGatewayInfo.Flags = 0;
 			}
 			// Version 6 added the version string.
 			if (messageValidator.MessageVersion >= MelvilixProtocol.MessageVersion6)

@@ -83,7 +83,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
             byte logonVersion;
             // An app setting can override the logon version; when it is absent the client default
             // is used.
-            string serverVersionString = (string)ConfigurationManager.AppSettings["MelvilixContentGatewayApiLogonVersion"];
+            string serverVersionString = ConfigurationManager.AppSettings["MelvilixContentGatewayApiLogonVersion"];
             if (serverVersionString == null)
             {
                 logonVersion = ClientLogonVersion; 
@@ -144,7 +144,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
             Uuid.Serialize(messageBuilder);
             messageBuilder.AppendUInt((uint)LogonFlags);  // logon flags ( disconnect/validate )
             // UserContext is not written in this layout; only the tagged layout carries it.
-            messageBuilder.AppendByte((byte)2);  // symbol directory protocol version
+            messageBuilder.AppendByte(2);  // symbol directory protocol version
         }
 
         /// <summary>

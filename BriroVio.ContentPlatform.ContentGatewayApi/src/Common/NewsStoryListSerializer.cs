@@ -9,7 +9,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         internal static void Deserialize(MessageValidator messageValidator, IList<NewsStory> list, bool shouldClearContainer)
         {
             // The count is read before any clearing, so a failed read leaves the list untouched.
-            int count = (int)messageValidator.ValidateUnsignedBinaryIntegralShort((ushort)0, (ushort)65535);
+            int count = messageValidator.ValidateUnsignedBinaryIntegralShort(0, 65535);
             if (shouldClearContainer)
             {
                 list.Clear();

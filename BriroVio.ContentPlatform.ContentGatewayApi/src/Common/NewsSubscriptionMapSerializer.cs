@@ -8,7 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         internal static void Deserialize(MessageValidator messageValidator, IDictionary<string, int> map, bool shouldClearContainer)
         {
             // The count is read before clearing, so a failed count read leaves the map as it was.
-            int count = (int)messageValidator.ValidateUnsignedBinaryIntegralShort((ushort)0, (ushort)65535);
+            int count = messageValidator.ValidateUnsignedBinaryIntegralShort(0, 65535);
             if (shouldClearContainer)
             {
                 map.Clear();

@@ -8,7 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         internal static void Deserialize(MessageValidator messageValidator, IDictionary<int, PermissionInfo.PermissionIdInfo> map, bool clearResponseBlockList)
         {
             // permission id info map
-            int permissionIdInfoCount = (int)messageValidator.ValidateUnsignedBinaryIntegralByte();
+            int permissionIdInfoCount = messageValidator.ValidateUnsignedBinaryIntegralByte();
             if (clearResponseBlockList)
             {
                 map.Clear();
@@ -16,7 +16,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
             for (int i = 0; i < permissionIdInfoCount; i++)
             {
                 // Permission ids are read as unsigned shorts, in the range 0 to 65535.
-                int permissionId = (int)messageValidator.ValidateUnsignedBinaryIntegralShort();
+                int permissionId = messageValidator.ValidateUnsignedBinaryIntegralShort();
                 PermissionInfo.PermissionIdInfo permissionInfo = new PermissionInfo.PermissionIdInfo();
                 Deserialize(messageValidator, permissionInfo);
                 // Add throws on a duplicate permission id.

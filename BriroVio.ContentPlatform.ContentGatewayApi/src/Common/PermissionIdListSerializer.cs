@@ -7,7 +7,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
     {
         internal static void Deserialize(MessageValidator messageValidator, IList<int> list, bool shouldClearContainer)
         {
-            int count = (int)messageValidator.ValidateUnsignedBinaryIntegralShort((ushort)0, (ushort)65535);
+            int count = messageValidator.ValidateUnsignedBinaryIntegralShort(0, 65535);
             if (shouldClearContainer)
             {
                 list.Clear();
@@ -15,7 +15,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
             for (int index = 0; index < count; ++index)
             {
                 // Each id is bounded to 0 to 65535 by the validator.
-                int result = (int)messageValidator.ValidateUnsignedBinaryIntegralShort((ushort)0, (ushort)65535);
+                int result = messageValidator.ValidateUnsignedBinaryIntegralShort(0, 65535);
                 list.Add(result);
             }
         }

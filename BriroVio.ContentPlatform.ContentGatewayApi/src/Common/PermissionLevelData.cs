@@ -20,7 +20,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         /// </summary>
         public static byte DeserializePermissionLevel(MessageValidator messageValidator, PermissionLevelData permissionLevelData)
         {
-            byte permissionLevelType = messageValidator.ValidateUnsignedBinaryIntegralByte((byte)0, (byte)1);
+            byte permissionLevelType = messageValidator.ValidateUnsignedBinaryIntegralByte(0, 1);
             switch (permissionLevelType)
             {
                 // Type 0 carries no data, so DelayPeriod keeps its previous value.

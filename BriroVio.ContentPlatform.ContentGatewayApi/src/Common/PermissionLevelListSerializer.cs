@@ -8,7 +8,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common
         internal static void Deserialize(MessageValidator messageValidator, IList<byte> list, bool clearResponseBlockList)
         {
             // One byte count, so at most 255 levels.
-            int count = (int)messageValidator.ValidateUnsignedBinaryIntegralByte();
+            int count = messageValidator.ValidateUnsignedBinaryIntegralByte();
             if (clearResponseBlockList)
             {
                 list.Clear();

@@ -40,7 +40,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common {
             // From version 6 the flags have their own byte. Before that, staleness was shown by
             // status value 1.
             if (messageValidator.MessageVersion >= 6) {
-                responseBlock.Flags = (byte)messageValidator.ValidateUnsignedBinaryIntegralByte( Endian.Big );
+                responseBlock.Flags = messageValidator.ValidateUnsignedBinaryIntegralByte( Endian.Big );
             } else {
                 //patch old stale flag into new location.
                 responseBlock.Flags = 0;

@@ -177,9 +177,9 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TimeSeries
         {
             // The mask must be read first, because it decides how many bytes the rest of the
             // record uses.
-            int fieldMask = (int)validator.ValidateUnsignedBinaryIntegralByte();
+            int fieldMask = validator.ValidateUnsignedBinaryIntegralByte();
             // Date and the four prices are always present, whatever the mask says.
-            Date.Deserialize(validator, (long)Date.GetMaxSerializedBodyLength());
+            Date.Deserialize(validator, Date.GetMaxSerializedBodyLength());
             OpenPrice.Deserialize(validator, Rational.GetMaxSerializedLength(8));
             HighPrice.Deserialize(validator, Rational.GetMaxSerializedLength(8));
             LowPrice.Deserialize(validator, Rational.GetMaxSerializedLength(8));

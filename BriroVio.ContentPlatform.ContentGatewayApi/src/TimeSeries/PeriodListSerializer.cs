@@ -23,7 +23,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TimeSeries
 
         public static void Deserialize(MessageValidator messageValidator, IList<Period> periodList, Boolean shouldClearContainer)
         {
-            int periodListCount = messageValidator.ValidateUnsignedBinaryIntegralByte((byte)0, (byte)255);
+            int periodListCount = messageValidator.ValidateUnsignedBinaryIntegralByte(0, 255);
 
             // If the caller does not clear the list, decoded periods are appended after whatever
             // it already holds.

@@ -12,15 +12,15 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TimeSeries
     /// </summary>
     public class Tick : FieldsSet
     {
-        public const byte TickTypeMask = (byte)0x0f;
+        public const byte TickTypeMask = 0x0f;
         public const byte TickOptionalDataBit = 0x80;
-        public const byte TickConditionLengthMask = (byte)0x70;
-        public const byte TickOutSequenceMask = (byte)0x80;
+        public const byte TickConditionLengthMask = 0x70;
+        public const byte TickOutSequenceMask = 0x80;
         /// <summary>
         /// The second byte holds the day of month in its low 5 bits. Its top bit marks an
         /// out-of-sequence tick.
         /// </summary>
-        public const byte TickDayMask = (byte)0x1f;
+        public const byte TickDayMask = 0x1f;
 
         public const byte OptionalDataHasBuyerId = 0x01;
         public const byte OptionalDataHasSellerId = 0x02;
@@ -197,16 +197,16 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.TimeSeries
         public override void Deserialize(MessageValidator validator)
         {
             // This looks weird, but this is how the data is packed.
-            int fieldBits = (int)validator.ValidateUnsignedBinaryIntegralByte();
+            int fieldBits = validator.ValidateUnsignedBinaryIntegralByte();
             tickType = (TickTypeEnum)(fieldBits & TickTypeMask);
             
-            int fieldFlags = (int)validator.ValidateUnsignedBinaryIntegralByte();
+            int fieldFlags = validator.ValidateUnsignedBinaryIntegralByte();
             if ((fieldFlags & TickOutSequenceMask) != 0)
             {
                 outSequence = true;
                 // Bits 5 and 6 are cleared only for out-of-sequence ticks; otherwise fieldFlags is
                 // compared as it is.
-                fieldFlags &= (int)TickDayMask;
+                fieldFlags &= TickDayMask;
             }
             else
             {

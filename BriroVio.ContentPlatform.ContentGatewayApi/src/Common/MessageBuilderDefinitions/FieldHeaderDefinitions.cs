@@ -49,7 +49,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common.MessageBuilderDefini
 		{
 			// The low 14 bits carry the id, so 0xC005 gives 5 and the two top flag bits are
 			// dropped.
-			return fieldHeader & (int)0x3fff;
+			return fieldHeader & 0x3fff;
 		}
 
 		/// <summary>
@@ -108,7 +108,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common.MessageBuilderDefini
 		/// <remarks>For internal BriroVio use only.</remarks>
 		protected static int BoolToInt(bool b)
 		{
-			return b ? (int)1 : (int)0;
+			return b ? 1 : 0;
 		}
 	}
 }
