@@ -32,20 +32,20 @@ namespace BriroVio.Middleware.BrivaTec
 		/// Unlike the wider signed types, this passes all 8 bits and so yields 2 digits.
 		/// </summary>
 		public static ConvertedNumericType SignedByte = new ConvertedNumericType( sizeof( sbyte ),
-			(ulong)sbyte.MaxValue, (long)sbyte.MinValue, CalculateDigits10( 8 * sizeof( sbyte ) ) );
+			(ulong)sbyte.MaxValue, sbyte.MinValue, CalculateDigits10( 8 * sizeof( sbyte ) ) );
 
 		/// <summary>
 		/// Signed types pass one fewer bit because the sign bit carries no magnitude; 15 bits give
 		/// 4 digits.
 		/// </summary>
 		public static ConvertedNumericType SignedShort = new ConvertedNumericType( sizeof( short ),
-			(ulong)short.MaxValue, (long)short.MinValue, CalculateDigits10( ( 8 * sizeof( short ) ) - 1 ) );
+			(ulong)short.MaxValue, short.MinValue, CalculateDigits10( ( 8 * sizeof( short ) ) - 1 ) );
 
 		public static ConvertedNumericType SignedInt = new ConvertedNumericType( sizeof( int ),
-			(ulong)int.MaxValue, (long)int.MinValue, CalculateDigits10( ( 8 * sizeof( int ) ) - 1 ) );
+			int.MaxValue, int.MinValue, CalculateDigits10( ( 8 * sizeof( int ) ) - 1 ) );
 
 		public static ConvertedNumericType SignedLong = new ConvertedNumericType( sizeof( long ),
-			(ulong)long.MaxValue, (long)long.MinValue, CalculateDigits10( ( 8 * sizeof( long ) ) - 1 ) );
+			long.MaxValue, long.MinValue, CalculateDigits10( ( 8 * sizeof( long ) ) - 1 ) );
 
 		private ConvertedNumericType( int size,
 			ulong maxValue,

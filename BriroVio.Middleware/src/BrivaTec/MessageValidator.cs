@@ -148,13 +148,13 @@ namespace BriroVio.Middleware.BrivaTec
             ushort	result = 0;
             if(Endian.EndianLittle == endian)
             {
-                result |= (ushort)data[offset++];
+                result |= data[offset++];
                 result |= (ushort)(data[offset++] << 8);
             }
             else
             {		
                 result |= (ushort)(data[offset++] << 8);
-                result |= (ushort)data[offset++];
+                result |= data[offset++];
             }
             return result;
         }
@@ -168,7 +168,7 @@ namespace BriroVio.Middleware.BrivaTec
             uint result = 0;
             if(Endian.EndianLittle == endian)
             {
-                result |= (uint)data[offset++];
+                result |= data[offset++];
                 result |= (((uint)data[offset++])<< 8);
                 result |= (((uint)data[offset++])<< 16);
                 result |= (((uint)data[offset++])<< 24);
@@ -178,7 +178,7 @@ namespace BriroVio.Middleware.BrivaTec
                 result |= (((uint)data[offset++])<< 24);
                 result |= (((uint)data[offset++])<< 16);
                 result |= (((uint)data[offset++])<< 8);
-                result |= (uint)data[offset++];
+                result |= data[offset++];
             }
             return result;
         }
@@ -652,7 +652,7 @@ namespace BriroVio.Middleware.BrivaTec
         public bool ValidateBoolean()
         {
             // Any nonzero byte counts as true, not only 1. This consumes exactly one byte.
-            return (ValidateUnsignedBinaryIntegralByte(Endian.EndianLittle) == (byte)0)? false : true;
+            return (ValidateUnsignedBinaryIntegralByte(Endian.EndianLittle) == 0)? false : true;
         }
 
         /// <summary>
@@ -919,7 +919,7 @@ namespace BriroVio.Middleware.BrivaTec
             // savedOffset points at the first character, not at the length prefix. stringLength is
             // the character count, so a zero-length string gives 0 and an empty string.
             savedOffset = offset + 2;
-            stringLength = (int)lengthIndicatorSize;
+            stringLength = lengthIndicatorSize;
             // The position moves past the prefix and the characters together. For the string "AB",
             // it moves 4 bytes.
             offset +=(2 + lengthIndicatorSize);
@@ -1304,7 +1304,7 @@ namespace BriroVio.Middleware.BrivaTec
                     if (i >= digitCounts.Digits10 && result > (digitCounts.MaxValue - (byte)(data[index] - 48)) / 10)
                         throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
 
-                    result = (uint)(10 * result + (byte)(data[index] - 48));
+                    result = (10 * result + (byte)(data[index] - 48));
                 }
                 else
                 {
@@ -1715,7 +1715,7 @@ namespace BriroVio.Middleware.BrivaTec
                     if (i >= digitCounts.Digits10 && result > ((int)digitCounts.MaxValue - (short)(data[index] - 48))/10)
                         throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
                     
-                    result = (int)(10 * result + (short)(data[index] - 48));
+                    result = (10 * result + (short)(data[index] - 48));
                 }
                 else
                 {

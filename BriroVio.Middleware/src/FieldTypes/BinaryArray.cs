@@ -210,7 +210,7 @@ namespace BriroVio.Middleware.FieldTypes
                     UInt16 validatedLength = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.EndianBig);
                     // The low 14 bits hold the length; for example prefix bytes 0x80 0xC8 give
                     // 0x00C8 = 200.
-                    serializedBodyLength = (Int32)TwoByteLengthBitmap.length.GetShifted(validatedLength);
+                    serializedBodyLength = TwoByteLengthBitmap.length.GetShifted(validatedLength);
                 }
                 else
                 {
@@ -347,7 +347,7 @@ namespace BriroVio.Middleware.FieldTypes
                 if (0 == (UnknownLengthBitmap.isFourByteLength.GetUnshifted(lengthFlag)))
                 {
                     UInt16 validatedLength = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.EndianBig);
-                    size = (Int32)TwoByteLengthBitmap.length.GetShifted(validatedLength);
+                    size = TwoByteLengthBitmap.length.GetShifted(validatedLength);
                 }
                 else
                 {

@@ -220,8 +220,8 @@ namespace BriroVio.Middleware.FieldTypes
             int maxSerializedBodyLength = 255;
 
             /* Validate length */
-            int actualSerializedBodyLength = ((int)(messageValidator.ValidateUnsignedBinaryIntegralByte((byte)1,
-                (Byte)(byte)maxSerializedBodyLength, (Endian.EndianLittle))));
+            int actualSerializedBodyLength = ((messageValidator.ValidateUnsignedBinaryIntegralByte(1,
+                (byte)maxSerializedBodyLength, (Endian.EndianLittle))));
 
             serializedBodyLength = actualSerializedBodyLength;
 
@@ -337,8 +337,8 @@ namespace BriroVio.Middleware.FieldTypes
         {
             // The limit is truncated to a byte, so the undefined sentinel becomes 255, and the
             // length byte must be between 1 and that limit.
-            int validatedLength = ((int)(messageValidator.ValidateUnsignedBinaryIntegralByte((byte)1,
-                (Byte)(byte)maxSerializedBodyLength, (Endian.EndianLittle))));
+            int validatedLength = ((messageValidator.ValidateUnsignedBinaryIntegralByte(1,
+                (byte)maxSerializedBodyLength, (Endian.EndianLittle))));
 
             int lastValidatedOffset = messageValidator.ValidateBytes (validatedLength);
 
@@ -354,8 +354,8 @@ namespace BriroVio.Middleware.FieldTypes
             long maxSerializedBodyLength)
         {
             // Same as DeserializeLengthAndBody: the bare form still reads a length byte here.
-            int validatedLength = ((int)(messageValidator.ValidateUnsignedBinaryIntegralByte((byte)1,
-                (Byte)(byte)maxSerializedBodyLength, (Endian.EndianLittle))));
+            int validatedLength = ((messageValidator.ValidateUnsignedBinaryIntegralByte(1,
+                (byte)maxSerializedBodyLength, (Endian.EndianLittle))));
 
             int lastValidatedOffset = messageValidator.ValidateBytes (validatedLength);
 

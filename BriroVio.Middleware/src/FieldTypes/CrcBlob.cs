@@ -334,7 +334,7 @@ public class CrcBlob : BaseFieldType, IComparable<CrcBlob>, IComparable, IEquata
         if (validatedHexFormatString && (hexFormatString.StartsWith(hexFormatStringList[0]) || hexFormatString.StartsWith(hexFormatStringList[1]))) {
 
             ulong sizeWhenDecompressed = messageValidator.ValidateAsciiHexadecimalLong(Endian.EndianLittle);
-            if (sizeWhenDecompressed > (ulong)int.MaxValue) {
+            if (sizeWhenDecompressed > int.MaxValue) {
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
             }
             messageValidator.ValidateBytes(1, 32, 32);

@@ -720,7 +720,7 @@ namespace BriroVio.Middleware.FieldTypes
         private long GetSerializedBodyLength()
         {
             // An uninitialized Date contributes no bytes.
-            return Initialized ? (long)GetMaxSerializedBodyLength() : 0;
+            return Initialized ? GetMaxSerializedBodyLength() : 0;
         }
 
         /// <summary>

@@ -238,7 +238,7 @@ namespace BriroVio.Middleware.FieldTypes
             date.Set(GetJulianDate(julianDateTime));
             Time time = new Time();
             // GetJulianTime always yields 0..86399 seconds, even for negative inputs.
-            time.Set((long)GetJulianTime(julianDateTime), millisecond);
+            time.Set(GetJulianTime(julianDateTime), millisecond);
             Set(date, time);
         }
 
@@ -783,7 +783,7 @@ namespace BriroVio.Middleware.FieldTypes
 
             // The conversion throws for years outside 1..9999, which a Date can otherwise hold.
             global::System.DateTime dt = new global::System.DateTime(Year, Month, Day,
-                (int)Hour, (int)Minute, (int)Second, (int)Millisecond);
+                Hour, Minute, Second, Millisecond);
             return dt;
         }
 

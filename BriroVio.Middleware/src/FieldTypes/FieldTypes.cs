@@ -499,7 +499,7 @@ namespace BriroVio.Middleware.FieldTypes
             
             // Hours, minutes and seconds are read as two ASCII digits each, with one separator
             // byte consumed between them.
-            hour = (short)messageValidator.ValidateUnsignedAsciiIntegralShort(2, (ushort)0, (ushort)23);
+            hour = (short)messageValidator.ValidateUnsignedAsciiIntegralShort(2, 0, 23);
             messageValidator.ValidateBytes(1);
             minute = (short)messageValidator.ValidateUnsignedAsciiIntegralShort(2, 0, 59);
             messageValidator.ValidateBytes(1);
@@ -626,7 +626,7 @@ namespace BriroVio.Middleware.FieldTypes
                 hour = (bitfield & MaxHour);
                 minute = ((bitfield >> 5) & MaxMinute);
                 second = ((bitfield >> 11) & MaxSecond);
-                int millisecond = ((int)(bitfield >> 17) & MaxMillisecond);
+                int millisecond = ((bitfield >> 17) & MaxMillisecond);
                     
                 Set(hour, minute, second, millisecond);
 
@@ -640,9 +640,9 @@ namespace BriroVio.Middleware.FieldTypes
             }
 
             /* Deserialize hours, minutes, and seconds only. Milliseconds are zero. */
-            hour = (ushort)messageValidator.ValidateUnsignedBinaryIntegralByte(BrivaTec.Endian.EndianLittle);
-            minute = (ushort)messageValidator.ValidateUnsignedBinaryIntegralByte(BrivaTec.Endian.EndianLittle);
-            second = (ushort)messageValidator.ValidateUnsignedBinaryIntegralByte(BrivaTec.Endian.EndianLittle);
+            hour = messageValidator.ValidateUnsignedBinaryIntegralByte(BrivaTec.Endian.EndianLittle);
+            minute = messageValidator.ValidateUnsignedBinaryIntegralByte(BrivaTec.Endian.EndianLittle);
+            second = messageValidator.ValidateUnsignedBinaryIntegralByte(BrivaTec.Endian.EndianLittle);
 
             Set(hour, minute, second, 0);
         }
@@ -687,7 +687,7 @@ namespace BriroVio.Middleware.FieldTypes
                 if ((MaxSerializedBodyLengthWithMilliseconds == maxSerializedBodyLength) || (MaxSerializedBodyLengthUndefined == maxSerializedBodyLength))
                 {
                     /* Serialize 4 bytes highest endian such that the high order bit is 1 for length. */
-                    messageBuilder.AppendUInt((uint)((uint)hour | (uint)minute << MinuteOffset |
+                    messageBuilder.AppendUInt(((uint)hour | (uint)minute << MinuteOffset |
                         (uint)second << SecondOffset | (uint)millisecond << MillisecondOffset) | 0x80000000u, 
                         BrivaTec.Endian.EndianBig);
                     return;
@@ -1126,7 +1126,7 @@ namespace BriroVio.Middleware.FieldTypes
                 this.value = new Rational();
             }
 
-            this.value.Set((long)value);
+            this.value.Set(value);
             this.tick = Tick.TickUndefined;
             this.trendOnDay = Trend.TrendUndefined;
             this.trendOnPrevious = Trend.TrendUndefined;

@@ -16,7 +16,7 @@ namespace BriroVio.Middleware.FieldTypes
 
 		// constants for bounds checking
         private const long MinNumerator = long.MinValue;
-        private const long MaxNumerator = (long)0x7FFFFFFFFFFFFFFFL;
+        private const long MaxNumerator = 0x7FFFFFFFFFFFFFFFL;
 
 		// internal member variables
         private long numerator;
@@ -220,7 +220,7 @@ namespace BriroVio.Middleware.FieldTypes
                 sbHelper = new global::System.Text.StringBuilder();
             }
             sbHelper.Length = 0;
-            if ((int)denominator == 0) {
+            if (denominator == 0) {
                 sbHelper.Append(numerator);
             } else {
                 // Value 0 is handled above, so this indexes only non-whole rows.
@@ -245,7 +245,7 @@ namespace BriroVio.Middleware.FieldTypes
                     sbHelper.Append(".");
                     long decRemainder = decNumerator % decDivisor;
                     string decPlacesStr = decRemainder + "";
-                    int decPlacesPadding = (int)(dt.DecimalPlaces - decPlacesStr.Length);
+                    int decPlacesPadding = (dt.DecimalPlaces - decPlacesStr.Length);
                     for (int i = 0; i < decPlacesPadding; i++) {
                         sbHelper.Append("0");
                     }
@@ -652,8 +652,8 @@ namespace BriroVio.Middleware.FieldTypes
             if (messageValidator.IsEndOfMessage()) {
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidLength);
             }
-            int signedDigits10 = (int)ConvertedNumericType.SignedLong.Digits10;
-            int unsignedDigits10 = (int)ConvertedNumericType.UnsignedLong.Digits10;
+            int signedDigits10 = ConvertedNumericType.SignedLong.Digits10;
+            int unsignedDigits10 = ConvertedNumericType.UnsignedLong.Digits10;
             bool isNegative = false;
 
             // Note there are only 3 values which can exceed the 2,147,483,648 limit of a signed int:
@@ -1214,7 +1214,7 @@ namespace BriroVio.Middleware.FieldTypes
         public double Double {
             get {
                 if( Initialized == false ) {
-                    return (double)0;
+                    return 0;
                 }
                 
                 long retNumerator = numerator;
@@ -1225,7 +1225,7 @@ namespace BriroVio.Middleware.FieldTypes
                      // An uninitialized value, or a multiplier value that overflows when expanded,
                      // reads as 0 rather than throwing.
                      if (!MultiplyNumerator(ref retNumerator, dt.Multiplier)) {
-                        return (double)0;
+                        return 0;
                     } 
                     retDivisor = 1; 
                 } else { 
@@ -1956,7 +1956,7 @@ namespace BriroVio.Middleware.FieldTypes
                 throw new MiddlewareException(StatusCode.StatusCodeOutOfRange);
             }
             for (int denominatorIndex = 0; denominatorIndex < cahedDenominator.Length; denominatorIndex++) {
-                DenominatorType dt = denominatorTypeList[(int)denominatorIndex];
+                DenominatorType dt = denominatorTypeList[denominatorIndex];
                 if (dt.IsMultiplier() && dt.Multiplier == multiplier) {
                     // Besides returning the match, this also assigns it to the instance's
                     // denominator field.
@@ -2150,7 +2150,7 @@ namespace BriroVio.Middleware.FieldTypes
                 }
                 // Below whole, the scale moves through the multipliers ×10, ×100, … up to ×10^9.
                 // Past that point nothing coarser exists, so it throws.
-                denominator = (0 != (int)denominator) 
+                denominator = (0 != denominator) 
                     ? cahedDenominator[(int)denominator + 1] 
                     : Denominator.DenominatorX1E1;
             }

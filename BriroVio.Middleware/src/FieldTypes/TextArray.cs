@@ -284,7 +284,7 @@ namespace BriroVio.Middleware.FieldTypes
                 if (UnknownLengthBitmap.isFourByteLength.GetUnshifted(serializedLength) == 0)
                 {
                     UInt16 extendedLength = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.EndianBig);
-                    serializedBodyLength = (int)TwoByteLengthBitmap.length.GetShifted(extendedLength);
+                    serializedBodyLength = TwoByteLengthBitmap.length.GetShifted(extendedLength);
                 }
                 else
                 {
@@ -364,7 +364,7 @@ namespace BriroVio.Middleware.FieldTypes
                 if (UnknownLengthBitmap.isFourByteLength.GetUnshifted(serializedLength) == 0)
                 {
                     UInt16 extendedLength = messageValidator.ValidateUnsignedBinaryIntegralShort(Endian.EndianBig);
-                    size = (int)TwoByteLengthBitmap.length.GetShifted(extendedLength);
+                    size = TwoByteLengthBitmap.length.GetShifted(extendedLength);
                 }
                 else
                 {

@@ -314,7 +314,7 @@ namespace BriroVio.Middleware.FieldTypes
             }
 
             messageBuilder.AppendByte((byte)compressedValueSize, Endian.EndianLittle);
-            messageBuilder.AppendUIntegral(value, (int)compressedValueSize, Endian.EndianLittle);
+            messageBuilder.AppendUIntegral(value, compressedValueSize, Endian.EndianLittle);
         }
 
         /// <summary>

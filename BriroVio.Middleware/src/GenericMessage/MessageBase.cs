@@ -64,9 +64,9 @@ namespace BriroVio.Middleware.GenericMessage
 					MessageSerializeHelper.ValidateUnknown(messageValidator, fieldHeader);
 					break;
 				default:
-					if (((byte)FieldHeader.contentType.GetShifted(fieldHeader)) < 14)
+					if ((FieldHeader.contentType.GetShifted(fieldHeader)) < 14)
 					{
-						FieldTypeSerializeHelper.ValidateUnknownDefined(messageValidator, (byte)FieldHeader.contentType.GetShifted(fieldHeader), fieldHeader);
+						FieldTypeSerializeHelper.ValidateUnknownDefined(messageValidator, FieldHeader.contentType.GetShifted(fieldHeader), fieldHeader);
 					}
 					break;
 			}

@@ -52,7 +52,7 @@ namespace BriroVio.Middleware.GenericMessage
     {
         public static void ValidateUnknown(MessageValidator messageValidator, byte fieldHeader)
         {
-            var lengthLength = FieldHeader.LengthBitsToIntegralLength((byte) FieldHeader.length.GetShifted(fieldHeader));
+            var lengthLength = FieldHeader.LengthBitsToIntegralLength(FieldHeader.length.GetShifted(fieldHeader));
             var length = (int) messageValidator.ValidateUnsignedBinaryIntegral(lengthLength, Endian.EndianLittle);
             messageValidator.ValidateBytes(length);
         }
@@ -151,7 +151,7 @@ namespace BriroVio.Middleware.GenericMessage
     {
         public static void ValidateUnknown(MessageValidator messageValidator, byte fieldHeader)
         {
-            var lengthLength = FieldHeader.LengthBitsToIntegralLength((byte) FieldHeader.length.GetShifted(fieldHeader));
+            var lengthLength = FieldHeader.LengthBitsToIntegralLength(FieldHeader.length.GetShifted(fieldHeader));
             var length = (int) messageValidator.ValidateUnsignedBinaryIntegral(lengthLength, Endian.EndianLittle);
             messageValidator.ValidateBytes(length);
         }

@@ -36,7 +36,7 @@ namespace BriroVio.Middleware.Misc
         {
             // Masks first, then shifts the field down to bit 0. Example: bitmap 0x1C with offset
             // 3, length 2 gives (0x1C & 0x18) >> 3 = 3.
-            return (byte)(((byte)bitmap & mask) >> offset);
+            return (byte)((bitmap & mask) >> offset);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace BriroVio.Middleware.Misc
         /// <returns>bitfield for 16 bit bitmap</returns>
         public ushort GetShifted(ushort bitmap)
         {
-            return (ushort)(((ushort)bitmap & mask) >> offset);
+            return (ushort)((bitmap & mask) >> offset);
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace BriroVio.Middleware.Misc
         /// <returns>bitfield for 32 bit bitmap</returns>
         public uint GetShifted(uint bitmap)
         {
-            return (uint)(((uint)bitmap & mask) >> offset);
+            return (uint)((bitmap & mask) >> offset);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace BriroVio.Middleware.Misc
         {
             // Keeps the field at its original bit position, so the result is comparable with other
             // masked values but not with MaxValue.
-            return (byte)(((byte)bitmap & mask));
+            return (byte)((bitmap & mask));
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace BriroVio.Middleware.Misc
         /// <returns>bitfield for 16 bit bitmap</returns>
         public char GetShifted(char bitmap)
         {
-            return (char)(((char)bitmap & mask) >> offset);
+            return (char)((bitmap & mask) >> offset);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace BriroVio.Middleware.Misc
         /// <returns></returns>
         public char GetUnshifted(char bitmap)
         {
-            return (char)(((char)bitmap & mask));
+            return (char)((bitmap & mask));
         }
         /// <summary>
         /// Sets the field in the buffer passed

@@ -230,7 +230,7 @@ namespace BriroVio.Middleware.Protocols
 
             // header
             buffer[offset] = 0;
-            buffer[offset] = StartBitmap.Start.Set(buffer[offset], (int)StartBitsLinkLayer);
+            buffer[offset] = StartBitmap.Start.Set(buffer[offset], StartBitsLinkLayer);
             buffer[offset] = LinkLayerStartBitmap.BodyLength.Set(buffer[offset], bodyOffset - offset - 1 - 1);
 
             return bodyOffset - offset;
@@ -270,7 +270,7 @@ namespace BriroVio.Middleware.Protocols
                 {
                     if (BuildRemoteNagleMessage())
                     {
-                        AppendTxBuffer(buffers, remoteNagleMessageBuilder.Message, 0, (int)remoteNagleMessageBuilder.Length);
+                        AppendTxBuffer(buffers, remoteNagleMessageBuilder.Message, 0, remoteNagleMessageBuilder.Length);
                         hasPostedRemoteNagleMessage = true;
                     }
                 }
@@ -311,7 +311,7 @@ namespace BriroVio.Middleware.Protocols
 
                             Array.Copy(data, 0, bufferCopy, 0, offsetIntoData);
                             if (txMessage.Message != null)
-                                Array.Copy(txMessage.Message, 0, bufferCopy, offsetIntoData, (int)txMessage.Length);
+                                Array.Copy(txMessage.Message, 0, bufferCopy, offsetIntoData, txMessage.Length);
 
                             buffers.Add(bufferCopy);
                         }
@@ -424,7 +424,7 @@ namespace BriroVio.Middleware.Protocols
                                 }
 
                                 ushort startHeader = 0;
-                                startHeader = CompressionLayerStartBitmap.Start.Set(startHeader, (int)CompressionLayerStartBitmap.StartValue);
+                                startHeader = CompressionLayerStartBitmap.Start.Set(startHeader, CompressionLayerStartBitmap.StartValue);
                                 startHeader = CompressionLayerStartBitmap.CompressionType.Set(startHeader, (int)compressionType);
                                 startHeader = CompressionLayerStartBitmap.BodyLength.Set(startHeader, compressedDataLength - 1);
                                 // write the compression stuff
@@ -492,7 +492,7 @@ namespace BriroVio.Middleware.Protocols
             }
 
             int remoteByteCount = remoteNagleMessageBuilder.Length - valueStartIndex;
-            header = (byte)(((byte)StartBitsLinkLayer << 6) | (remoteByteCount & 0xFF));
+            header = (byte)((StartBitsLinkLayer << 6) | (remoteByteCount & 0xFF));
             remoteNagleMessageBuilder.Message[lengthStartIndex] = header;
 
             return true;
@@ -735,7 +735,7 @@ namespace BriroVio.Middleware.Protocols
 
             // message layer start bitmap
             buffer[offset] = 0;
-            buffer[offset] = StartBitmap.Start.Set(buffer[offset], (int)MessageLayerStartBitmap.StartValue);
+            buffer[offset] = StartBitmap.Start.Set(buffer[offset], MessageLayerStartBitmap.StartValue);
             buffer[offset] = MessageLayerStartBitmap.Length.Set(buffer[offset], (byte)(headerLength - 1));
 
             return (offsetIntoBuffer - offset);
@@ -1535,14 +1535,14 @@ namespace BriroVio.Middleware.Protocols
             bodyLengthBitmap = HeaderBitmap.BodyLength.GetShifted(headerBitmap);
             switch (bodyLengthBitmap)
             {
-                case (int)HeaderBitmap.BodyLength0Bytes:
+                case HeaderBitmap.BodyLength0Bytes:
                     {
                         rxHeaderLength = (rxData - savedRxData);
                         rxBodyLength = headerLength;
                         headerLength = 0;
                         break;
                     }
-                case (int)HeaderBitmap.BodyLength1Bytes:
+                case HeaderBitmap.BodyLength1Bytes:
                     {
                         if (headerLength-- == 0)
                         {
@@ -1553,7 +1553,7 @@ namespace BriroVio.Middleware.Protocols
                         rxData += 1;
                         break;
                     }
-                case (int)HeaderBitmap.BodyLength2Bytes:
+                case HeaderBitmap.BodyLength2Bytes:
                     {
                         if (headerLength < 2)
                         {
@@ -1565,7 +1565,7 @@ namespace BriroVio.Middleware.Protocols
                         headerLength -= 2;
                         break;
                     }
-                case (int)(HeaderBitmap.BodyLength4Bytes & 0x03):
+                case (HeaderBitmap.BodyLength4Bytes & 0x03):
                     {
                         if (headerLength < 4)
                         {

@@ -696,8 +696,8 @@ namespace BriroVio.Middleware.Protocols
             // BMS header
             buffer[offset] = (byte) LinkLayerType.LinkLayerTypeHeartbeat;
 
-            buffer[offset] = (byte) StartBitmap.Start.Set(buffer[offset], LinkLayerStartBitmap.StartValue);
-            buffer[offset] = (byte) LinkLayerStartBitmap.BodyLength.Set(buffer[offset], (idx - offset - 1 - 1));
+            buffer[offset] = StartBitmap.Start.Set(buffer[offset], LinkLayerStartBitmap.StartValue);
+            buffer[offset] = LinkLayerStartBitmap.BodyLength.Set(buffer[offset], (idx - offset - 1 - 1));
 
             return idx - offset;
         }
@@ -891,9 +891,9 @@ namespace BriroVio.Middleware.Protocols
             // BMS header
 
             buffer[offset] = 0;
-            buffer[offset] = (byte)StartBitmap.Start.Set(buffer[offset], MessageLayerStartBitmap.StartValue);
+            buffer[offset] = StartBitmap.Start.Set(buffer[offset], MessageLayerStartBitmap.StartValue);
 
-            buffer[offset] = (byte)MessageLayerStartBitmap.Length.Set(buffer[offset], (byte)(startLength - 1));
+            buffer[offset] = MessageLayerStartBitmap.Length.Set(buffer[offset], (byte)(startLength - 1));
             
             return possibleTxLength - offset;
         }

@@ -103,7 +103,7 @@ namespace BriroVio.Middleware.System
 				return false;
 			}
 
-			Address that = (Address)o;
+			Address that = o;
 			return endPointId == that.endPointId && portId == that.portId;
 		}
 

@@ -49,14 +49,14 @@ namespace BriroVio.Middleware.System
             messageBuilder.AppendUInt((uint) MessageCount, Endian.EndianLittle);
             messageBuilder.AppendUInt((uint) MessageCountHigh, Endian.EndianLittle);
 
-			messageBuilder.AppendUInt((uint)0, Endian.EndianLittle); // ignore
-			messageBuilder.AppendUInt((uint)0, Endian.EndianLittle); // ignore
-			messageBuilder.AppendUInt((uint)0, Endian.EndianLittle); // ignore (used to be thread count)
+			messageBuilder.AppendUInt(0, Endian.EndianLittle); // ignore
+			messageBuilder.AppendUInt(0, Endian.EndianLittle); // ignore
+			messageBuilder.AppendUInt(0, Endian.EndianLittle); // ignore (used to be thread count)
 
             messageBuilder.AppendUInt((uint) MessageCountLastHigh, Endian.EndianLittle);
-			messageBuilder.AppendUInt((uint)0, Endian.EndianLittle); // ignore
-			messageBuilder.AppendUInt((uint)0, Endian.EndianLittle); // ignore
-			messageBuilder.AppendUInt((uint)0, Endian.EndianLittle); // ignore (used to be thread count last high)
+			messageBuilder.AppendUInt(0, Endian.EndianLittle); // ignore
+			messageBuilder.AppendUInt(0, Endian.EndianLittle); // ignore
+			messageBuilder.AppendUInt(0, Endian.EndianLittle); // ignore (used to be thread count last high)
 		}
 
 		/// <summary>

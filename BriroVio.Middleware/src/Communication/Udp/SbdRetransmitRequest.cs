@@ -75,7 +75,7 @@ namespace BriroVio.Middleware.Communication.Udp
 
 		public static void Deserialize(MessageValidator messageValidator, IList<SbdRetransmitRequest.SequenceNumberRange> list, bool shouldClearContainer)
 		{
-			ushort sequenceNumberRangeListLength = messageValidator.ValidateUnsignedBinaryIntegralShort(0, (ushort) SbdProtocolDefinitions.SbdV1.MaxBodySize, Endian.EndianLittle);
+			ushort sequenceNumberRangeListLength = messageValidator.ValidateUnsignedBinaryIntegralShort(0, SbdProtocolDefinitions.SbdV1.MaxBodySize, Endian.EndianLittle);
 			if (shouldClearContainer)
 			{
 				list.Clear();

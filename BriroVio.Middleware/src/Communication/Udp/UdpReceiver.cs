@@ -1078,10 +1078,10 @@ namespace BriroVio.Middleware.Communication.Udp
 							    // Example with defaults (25, 250, factor 2) and Count 2: 25 + 250
 							    // * 4 - 250 = 775 ms after the hole was created; Count 3 gives 25
 							    // + 2000 - 250 = 1775 ms.
-							    double pow = global::System.Math.Pow(settings.backoffFactor, (double) datagramInfo.Count);
-							    double delta2 = (double) settings.nextRerequestTimeout * pow;
+							    double pow = global::System.Math.Pow(settings.backoffFactor, datagramInfo.Count);
+							    double delta2 = settings.nextRerequestTimeout * pow;
 							    timeout += (Int64)delta2; 
-							    timeout -= (Int64)settings.nextRerequestTimeout;
+							    timeout -= settings.nextRerequestTimeout;
 							    break;
 							}
 							
