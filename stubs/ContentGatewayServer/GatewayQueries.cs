@@ -479,7 +479,7 @@ namespace BriroVio.ContentGatewayServer
                     System.DateTime time = Time(bar[3]);
                     if (keyword == "history")
                     {
-                        writer.AppendByte((byte)HistoryBar.HistoryBarTotalVolume);
+                        writer.AppendByte(HistoryBar.HistoryBarTotalVolume);
                         new Date(time.Year, time.Month, time.Day).Serialize(writer, Date.GetMaxSerializedBodyLength());
                         foreach (int index in new[] { 4, 5, 6, 7, 8 })
                         {

@@ -240,7 +240,7 @@ namespace BriroVio.ContentGatewayServer
                 this.server = server;
                 this.client = client;
                 stream = client.GetStream();
-                protocol = ams ? (IEncodingProtocol)new AMSProtocol(this) : new BMSProtocol(this);
+                protocol = ams ? new AMSProtocol(this) : new BMSProtocol(this);
                 protocol.Initialize(new ProtocolParams { IncomingCompression = "", OutgoingCompression = "" });
             }
 

@@ -194,14 +194,14 @@ namespace BriroVio.Tests
             int port = PortGenerator.GenerateNewPort(reading.ManagedEndPoint.EndPoint.Id);
             reading.ManagedEndPoint.SetComponent(new Component(received), port);
             Request(reading, port, RouterRequestUdpInitialize.MessageType, "0.0.0.0", 18300);
-            Request(reading, port, (int)BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.RouterRequestUserUdpMulticastJoin, null, 0);
+            Request(reading, port, BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.RouterRequestUserUdpMulticastJoin, null, 0);
             Request(reading, port, RouterRequestUdpStart.MessageType, null, 0);
 
             TalraLin sending = Application();
             Request(sending, 1, RouterRequestUdpInitialize.MessageType, "127.0.0.1", 0);
             byte[] data = Encoding.ASCII.GetBytes("hello");
             HeapMessage send = new IoHeapMessage(data, data.Length, new IPEndPoint(IPAddress.Parse("239.255.3.1"), 18300));
-            send.MessageType = (int)BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.UdpMessageData;
+            send.MessageType = BriroVio.Middleware.BrivaTec.MiddlewareMessageTypes.UdpMessageData;
             send.SetSourceAddress(sending.ManagedEndPoint.EndPoint.Id, 1);
             sending.RouterService.EndPoint.PostMessage(send);
 
