@@ -44,12 +44,7 @@ namespace BriroVio.Middleware.FieldTypes
             // The hash uses only the first size bytes, so two equal values always hash alike
             // whatever their buffer capacity; uninitialized values all hash to zero.
             if (data != null && Initialized)
-            {
-                int hash = size;
-                for (int dataIndex = 0; dataIndex < size; ++dataIndex)
-                    hash = (hash * 31) + data[dataIndex];
-                return (hash);
-            }
+                return (ByteUtils.GetHashCode(data, size));
             else
                 return (0);
         }

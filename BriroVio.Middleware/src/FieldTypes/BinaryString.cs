@@ -87,10 +87,7 @@ namespace BriroVio.Middleware.FieldTypes
             // Hash is taken from the bytes in use only; equal values always hash alike.
             if (!Initialized)
                 return (0);
-            int hash = 17;
-            for (int dataIndex = 0; dataIndex < size; ++dataIndex)
-                hash = unchecked(hash * 31 + data[dataIndex]);
-            return (hash);
+            return (ByteUtils.GetHashCode(data, size));
         }
 
         /// <summary>

@@ -99,12 +99,7 @@ namespace BriroVio.Middleware.FieldTypes
             {
                 return 0;
             }
-            int hash = 17;
-            for (int i = 0; i < size; i++)
-            {
-                hash = unchecked(hash * 31 + data[i]);
-            }
-            return hash;
+            return ByteUtils.GetHashCode(data, size);
         }
         
         /// <summary>

@@ -50,5 +50,19 @@ namespace BriroVio.Middleware.Misc
         {
             return Compare(lhsBuffer, 0, lhsBufferLength, rhsBuffer, 0, rhsBufferLength);
         }
+
+        /// <summary>
+        /// Hash of the first bufferLength bytes, so buffers that Compare finds equal hash alike
+        /// whatever their capacity.
+        /// </summary>
+        public static int GetHashCode(byte[] buffer, int bufferLength)
+        {
+            int hash = 17;
+            for (int i = 0; i < bufferLength; ++i)
+            {
+                hash = unchecked(hash * 31 + buffer[i]);
+            }
+            return hash;
+        }
     }
 }
