@@ -290,9 +290,7 @@ namespace BriroVio.Middleware.FieldTypes
                         sb.Append((char)hexChar);
                     }
                     // Each char is stored back as one byte holding its decoded value.
-                    byte[] target = new byte[sb.Length];
-                    for (int charIndex = 0; charIndex < sb.Length; ++charIndex)
-                        target[charIndex] = (byte)sb[charIndex];
+                    byte[] target = Encoding.Latin1.GetBytes(sb.ToString());
                     Set(target, 0, target.Length);
                     return;
                 }

@@ -305,9 +305,7 @@ namespace BriroVio.Middleware.FieldTypes
                         UInt16 hexChar = messageValidator.ValidateAsciiHexadecimalShort(Endian.EndianLittle);
                         sb.Append((char)hexChar);
                     }
-                    byte[] target = new byte[sb.Length];
-                    for (int targetIndex = 0; targetIndex < sb.Length; ++targetIndex)
-                        target[targetIndex] = (byte)sb[targetIndex];
+                    byte[] target = Encoding.Latin1.GetBytes(sb.ToString());
                     Set(target, 0, target.Length);
                     return;
                 }
