@@ -108,10 +108,10 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi.Common.MessageBuilderDefini
 		/// Constructs the Message Header Flags structure from the appropriate parameters.
 		/// </summary>
 		/// <remarks>For internal BriroVio use only.</remarks>
-		public static bool GetFlags(bool isExpandedFormat, bool isDoNotAdd)
+		public static byte GetFlags(bool isExpandedFormat, bool isDoNotAdd)
 		{
-			// Returns only whether either flag is set, not the 128/64 bit values themselves.
-			return (((isExpandedFormat ? 128 : 0) | (isDoNotAdd ? 64 : 0))) != 0;
+			// Expanded format is bit 7 (128) and do-not-add is bit 6 (64).
+			return (byte)((isExpandedFormat ? 128 : 0) | (isDoNotAdd ? 64 : 0));
 		}
 
 		/// <summary>
