@@ -49,7 +49,7 @@ namespace BriroVio.Tests
         public void RecordUpdateDecodes()
         {
             RecordUpdate recordUpdate = new RecordUpdate();
-            HeapMessage update = Update(RecordUpdate.FlagRefresh, Field(0, Price(10025)), Field(1, Size(300)));
+            HeapMessage update = Update(RecordUpdate.FlagRefresh, Field(0, Price(10025)), Field(1, Size(300)), Field(12, new TRational(new Rational(10040, Denominator.Denominator2DP))));
             Assert.Equal(StatusCode.Normal, ContentGatewayClient.DeserializeRecordUpdate(9, new MessageValidator(), update, recordUpdate));
             Assert.Equal("SYM1", recordUpdate.SymbolId.Symbol);
             Assert.Equal(1, recordUpdate.SymbolId.TableNumber);
@@ -61,7 +61,9 @@ namespace BriroVio.Tests
             TRational bid;
             fields.GetMelvilixFieldType(0, (int)FieldTypeEnum.FieldTypeTRational, out bid);
             Assert.Equal(100.25, bid.Value.Double, 6);
-            Assert.Equal(2, fields.GetNumberOfFields());
+            fields.GetMelvilixFieldType(12, (int)FieldTypeEnum.FieldTypeTRational, out bid);
+            Assert.Equal(Tick.TickUndefined, bid.Tick);
+            Assert.Equal(3, fields.GetNumberOfFields());
         }
 
         [Fact]

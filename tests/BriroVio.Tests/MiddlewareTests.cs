@@ -158,6 +158,11 @@ namespace BriroVio.Tests
             parsed.FromString("-12.5");
             Assert.Equal(-12.5, parsed.Double, 6);
             Assert.Equal("-12.5", parsed.ToString());
+            TRational trational = new TRational();
+            trational.FromString("100.25");
+            Assert.Equal(Tick.TickUndefined, trational.Tick);
+            trational.FromString("100.25<=+->");
+            Assert.Equal("100.25<=+->", trational.ToString());
         }
 
         [Fact]
@@ -280,6 +285,7 @@ namespace BriroVio.Tests
             Assert.Throws<MiddlewareException>(() => validator.ValidateUnsignedBinaryIntegralInt(Endian.EndianBig));
             validator = new MessageValidator(messageBuilder.Message, messageBuilder.Length);
             Assert.Throws<MiddlewareException>(() => validator.ValidateUnsignedBinaryIntegralShort(0, 100, Endian.EndianBig));
+            Assert.Equal(0x1F, new MessageValidator(Encoding.ASCII.GetBytes("1F"), 2).ValidateAsciiHexadecimalByte(Endian.EndianBig, null));
         }
 
         [Fact]

@@ -993,13 +993,12 @@ namespace BriroVio.Middleware.BrivaTec
         #region private methods that copy ASCII data
         /// <summary>
         /// Each hex byte value is written as two ASCII characters. The size given here is a
-        /// character count, so only even counts up to 16 (8 bytes) are accepted. This byte variant
-        /// passes 1, which is odd, so it always throws InvalidParameter.
+        /// character count, so only even counts up to 16 (8 bytes) are accepted. A byte takes two.
         /// </summary>
         private static byte CopyAsciiHexadecimalIntegralUnsignedByte(byte[] data, int offset, Endian endian)
         {
 
-            int length = 1;
+            int length = 2;
             if (( length %2 != 0) || (length > 16))
                 throw new MiddlewareException(StatusCode.StatusCodeInvalidParameter);
 
@@ -1101,9 +1100,8 @@ namespace BriroVio.Middleware.BrivaTec
         /// <returns>ascii hexadecimal byte</returns>
         public byte ValidateAsciiHexadecimalByte(Endian endian, int[] savedOffset)
         {
-            // This reads only one character, so the decoder it calls always rejects the size as
-            // odd.
-            int numberOfBytes = 1;
+            // One byte is written as two hexadecimal characters.
+            int numberOfBytes = 2;
 
             // Check if we're past the end of the message
             if (((offset - initialOffset) + numberOfBytes) > length)

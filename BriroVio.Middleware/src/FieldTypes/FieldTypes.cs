@@ -1098,9 +1098,8 @@ namespace BriroVio.Middleware.FieldTypes
         /// <returns>True if valid, false otherwise.</returns>
         private static bool IsValidTick(Tick tick)
         {
-            // TickUndefined is refused here, although Set(int) and Set(Rational) store it
-            // directly.
-            return (tick != Tick.TickUndefined && tick < Tick.NumberOfTicks);
+            // TickUndefined is valid, as Set(int) and Set(Rational) store it directly.
+            return (tick < Tick.NumberOfTicks);
         }
 
         /// <summary>
@@ -1319,15 +1318,16 @@ namespace BriroVio.Middleware.FieldTypes
             Trend trendOnDay = Trend.TrendUndefined;
             Trend trendOnPrevious = Trend.TrendUndefined;
             // The bracket part is optional. When present it is exactly "<" followed by a tick char
-            // (+, - or space), a day trend char and a previous trend char (+, -, = or space), then
-            // ">".
+            // and a day and a previous trend char (each +, -, = or space), then ">".
             if (!messageValidator.IsEndOfMessage())
             {
                 messageValidator.ValidateBytes(1, (byte)'<', (byte)'<');
                 char tempChar = (char)messageValidator.ValidateByteCopy();
                 switch (tempChar)
                 {
-                    // The tick accepts no '=' because it has no unchanged state here.
+                    case '=':
+                        tick = Tick.TickUnchanged;
+                        break;
                     case '+':
                         tick = Tick.TickUp;
                         break;
