@@ -730,12 +730,14 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 				}
 				catch (MiddlewareException e)
 				{
+					state = StateEnum.StateInitialized;
 					return e.StatusCode;
 				}
 
 				connectResult = heapMessage1.StatusCode;
 				if (connectResult != StatusCode.Normal)
 				{
+					state = StateEnum.StateInitialized;
 					return connectResult;
 				}
 
@@ -746,6 +748,7 @@ namespace BriroVio.ContentPlatform.ContentGatewayApi
 				}
 				catch (MiddlewareException e)
 				{
+					state = StateEnum.StateInitialized;
 					return e.StatusCode;
 				}
 				

@@ -197,7 +197,9 @@ namespace BriroVio.Tests
         [Fact]
         public void ConnectWithoutWaitingAndDisconnect()
         {
-            Assert.Equal(StatusCode.Normal, client.Connect(Parameters("user", "password"), 0));
+            ConnectParameters repeated = Parameters("user", "password");
+            repeated.Url += "?noDelay&noDelay";
+            Assert.Equal(StatusCode.Normal, client.Connect(repeated, 0));
             Assert.Equal("connect", Next(recorder.Events));
             Assert.Equal(StatusCode.Normal, client.Disconnect());
             Assert.Equal("disconnect", Next(recorder.Events));
@@ -324,6 +326,9 @@ namespace BriroVio.Tests
         [Fact]
         public void ConnectErrors()
         {
+            ConnectParameters unknownScheme = Parameters("user", "password");
+            unknownScheme.Url = "xyz://127.0.0.1:1/ContentGateway";
+            Assert.Equal(StatusCode.StatusCodeInvalidProtocol, client.Connect(unknownScheme, 10000));
             Assert.Equal(StatusCode.MissingUserId, client.Connect(Parameters("", "password"), 10000));
             Assert.Equal(StatusCode.MissingPassword, client.Connect(Parameters("user", ""), 10000));
             Assert.Equal(StatusCode.ApiNotInConnectedState, ContentGatewayClient.Equal.SendRequest(client, new GetEqual.RequestParameters(), new RealtimeResponseParameters()));

@@ -286,8 +286,8 @@ namespace BriroVio.Middleware.System
                 name = parameterString.Substring(0, valueDelimiterPos);
                 val = parameterString.Substring(valueDelimiterPos + 1);
             }
-            // Dictionary.Add throws ArgumentException when a name is repeated in the same url.
-            parameterMap.Add(name, val);
+            // A name repeated in the same url keeps its last value.
+            parameterMap[name] = val;
         }
 
         private static int protocolSeparatorLength = protocolSeparator.Length;
